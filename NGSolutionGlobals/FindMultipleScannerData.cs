@@ -1,0 +1,397 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using System.Windows;
+using System.Windows.Threading;
+using NGScannerCommunication;
+
+namespace NGSolutionGlobals
+{
+    /// <summary>
+    /// The data of the scanner list tab: the rows of the online and offline scanners, the scales
+    /// of the online ones and the trees built from them. Collection changes always run on the
+    /// dispatcher's thread. The timeout events are raised on a worker thread, with no lock held.
+    /// </summary>
+    public class FindMultipleScannerData : INotifyPropertyChanged
+    {
+        public delegate void ScanerRebootTimeoutDelegate(string serialNumber, string model);
+        public delegate void ScanerDelayTimeoutDelegate(string serialNumber, string model, int hash);
+        public delegate void ScanerConfigureAsyncTimeoutDelegate(ScannerEx scanner);
+        public delegate void ScanerFirmwareUpdateAsyncTimeoutDelegate(ScannerEx scanner);
+
+        /// <summary>A rebooting scanner was lost and did not come back in time.</summary>
+        public event ScanerRebootTimeoutDelegate ScanerRebootTimeout;
+
+        /// <summary>The delay of a row's reset to defaults ended; hash is its DelayTimerHasCode.</summary>
+        public event ScanerDelayTimeoutDelegate ScanerDelayTimeout;
+
+        /// <summary>The timer of StartConfigureAsyncTimer fired: the upload is to be sent.</summary>
+        public event ScanerConfigureAsyncTimeoutDelegate ScanerConfigureAsyncTimeout;
+
+        /// <summary>The timer of StartFirmwareUpdateAsyncTimer fired: the update is to be sent.</summary>
+        public event ScanerFirmwareUpdateAsyncTimeoutDelegate ScanerFirmwareUpdateAsyncTimeout;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private readonly Dispatcher _Dispatcher;
+
+        private ObservableCollection<ScannerEx> _OnlineScannerList = new ObservableCollection<ScannerEx>();
+        private ObservableCollection<ScannerEx> _OfflineScannerList = new ObservableCollection<ScannerEx>();
+        private ObservableCollection<RSMScale> _OnlineScaleList = new ObservableCollection<RSMScale>();
+        private ObservableCollection<CascadedModel> _OnlineCascadedScannerList = new ObservableCollection<CascadedModel>();
+        private ObservableCollection<OfflineCascadedModel> _OfflineCascadedScannerList = new ObservableCollection<OfflineCascadedModel>();
+        private string _FilteredCountMessage = "";
+        private bool _ActionEnabled = true;
+        private bool _HotSwap = false;
+        private GlobalEnumerations.ScannerContext _Context = GlobalEnumerations.ScannerContext.FindMultipleScannersEx;
+
+        /// <summary>
+        /// The dispatcher is the one of the tree the lists are shown in; changes to the
+        /// collections are made on its thread.
+        /// </summary>
+        public FindMultipleScannerData(Dispatcher dispatcher)
+        {
+            _Dispatcher = dispatcher;
+        }
+
+        #region Properties
+
+        public ObservableCollection<ScannerEx> OnlineScannerList
+        {
+            get { return _OnlineScannerList; }
+            set { SetField(ref _OnlineScannerList, value); }
+        }
+
+        /// <summary>Rows of the disconnected scanners; TimeStamp is the disconnect time.</summary>
+        public ObservableCollection<ScannerEx> OfflineScannerList
+        {
+            get { return _OfflineScannerList; }
+            set { SetField(ref _OfflineScannerList, value); }
+        }
+
+        /// <summary>Scales attached to the online scanners.</summary>
+        public ObservableCollection<RSMScale> OnlineScaleList
+        {
+            get { return _OnlineScaleList; }
+            set { SetField(ref _OnlineScaleList, value); }
+        }
+
+        public ObservableCollection<CascadedModel> OnlineCascadedScannerList
+        {
+            get { return _OnlineCascadedScannerList; }
+            set { SetField(ref _OnlineCascadedScannerList, value); }
+        }
+
+        public ObservableCollection<OfflineCascadedModel> OfflineCascadedScannerList
+        {
+            get { return _OfflineCascadedScannerList; }
+            set { SetField(ref _OfflineCascadedScannerList, value); }
+        }
+
+        /// <summary>Text such as "[5 filtered scanner(s) shown]", or "".</summary>
+        public string FilteredCountMessage
+        {
+            get { return _FilteredCountMessage; }
+            set { SetField(ref _FilteredCountMessage, value ?? ""); }
+        }
+
+        /// <summary>Whether the action buttons are enabled.</summary>
+        public bool ActionEnabled
+        {
+            get { return _ActionEnabled; }
+            set { SetField(ref _ActionEnabled, value); }
+        }
+
+        /// <summary>Hot-swap mode: scanners connected while it is on get IsHotSwapped.</summary>
+        public bool HotSwap
+        {
+            get { return _HotSwap; }
+            set { SetField(ref _HotSwap, value); }
+        }
+
+        public GlobalEnumerations.ScannerContext Context
+        {
+            get { return _Context; }
+            set { SetField(ref _Context, value); }
+        }
+
+        #endregion
+
+        #region Scanners
+
+        /// <summary>
+        /// Adds a row for a discovered scanner (CurrentActivity "", its scale in OnlineScaleList;
+        /// IsHotSwapped in hot-swap mode). A scanner that already has a row is updated in place;
+        /// a rebooted scanner found again ends its reboot.
+        /// </summary>
+        public void AddScanner(RSMScanner scanner)
+        {
+            OnDispatcher(() =>
+            {
+                ScannerEx row = FindRow(OnlineScannerList, scanner.SerialNumber, scanner.Model);
+                if (row == null)
+                {
+                    row = new ScannerEx(scanner);
+                    row.Binder = this;
+                    row.IsHotSwapped = HotSwap;
+                    // Back online: it leaves the offline list.
+                    ScannerEx offline;
+                    while ((offline = FindRow(OfflineScannerList, scanner.SerialNumber, scanner.Model)) != null)
+                    {
+                        OfflineScannerList.Remove(offline);
+                    }
+                    OnlineScannerList.Add(row);
+                    SetScale(row);
+                }
+                else
+                {
+                    UpdateRow(row, scanner);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Updates the row of the scanner in place (a rebooted scanner found again ends its
+        /// reboot); nothing happens when it has none.
+        /// </summary>
+        public void RefreshScanner(RSMScanner scanner)
+        {
+            OnDispatcher(() =>
+            {
+                ScannerEx row = FindRow(OnlineScannerList, scanner.SerialNumber, scanner.Model);
+                if (row != null)
+                {
+                    UpdateRow(row, scanner);
+                }
+            });
+        }
+
+        /// <summary>
+        /// The scanner (found by serial number and model) is disconnected: its row leaves the
+        /// online list and goes to the offline list, and its scale leaves OnlineScaleList. A row
+        /// that waits for its scanner to come back (rebooting, resetting to defaults, or held by
+        /// its host's reset) stays until it does or its wait ends. No match does nothing.
+        /// </summary>
+        public void RemoveScanner(RSMScanner scanner)
+        {
+            OnDispatcher(() =>
+            {
+                ScannerEx row = FindRow(OnlineScannerList, scanner.SerialNumber, scanner.Model);
+                if (row != null)
+                {
+                    if (IsWaitingForReturn(row))
+                    {
+                        row.IsLost = true;
+                        if (row.IsRebooting)
+                        {
+                            row.StartRebootTimer();
+                        }
+                    }
+                    else
+                    {
+                        MoveOffline(row);
+                    }
+                }
+                RemoveLostRows();
+            });
+        }
+
+        /// <summary>Every online row goes to the offline list.</summary>
+        public void RemoveAll()
+        {
+            OnDispatcher(() =>
+            {
+                foreach (ScannerEx row in new List<ScannerEx>(OnlineScannerList))
+                {
+                    MoveOffline(row);
+                }
+                OnlineScaleList.Clear();
+            });
+        }
+
+        public void ClearOfflineList()
+        {
+            OnDispatcher(() => OfflineScannerList.Clear());
+        }
+
+        private static ScannerEx FindRow(ObservableCollection<ScannerEx> rows, string serialNumber, string model)
+        {
+            foreach (ScannerEx row in rows)
+            {
+                if (row.SerialNumber.Trim() == (serialNumber ?? "").Trim() && row.Model.Trim() == (model ?? "").Trim())
+                {
+                    return row;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The scanner of a known row was reported: the row takes its data.</summary>
+        private void UpdateRow(ScannerEx row, RSMScanner scanner)
+        {
+            if (!ReferenceEquals(row.Scanner, scanner))
+            {
+                row.Scanner = scanner;
+            }
+            row.ConfigurationName = scanner.ConfigName;
+            row.ConfigOptionsDictionary = scanner.ConfigOptions;
+            SetScale(row);
+            bool foundAgain = row.IsLost;
+            row.IsLost = false;
+            if (foundAgain && row.IsRebooting)
+            {
+                RebootedScannerFound(row);
+            }
+        }
+
+        /// <summary>OnlineScaleList holds the scale of the row's scanner, if it has one.</summary>
+        private void SetScale(ScannerEx row)
+        {
+            RSMScale scale = row.Scanner.Scale;
+            for (int i = OnlineScaleList.Count - 1; i >= 0; i--)
+            {
+                RSMScale old = OnlineScaleList[i];
+                if (old != scale && CascadedModel.IsScaleOf(old, row))
+                {
+                    OnlineScaleList.RemoveAt(i);
+                }
+            }
+            if (scale != null && !OnlineScaleList.Contains(scale))
+            {
+                if (scale.ConfigurationName == "")
+                {
+                    scale.ConfigurationName = row.ConfigurationName;
+                }
+                OnlineScaleList.Add(scale);
+            }
+        }
+
+        /// <summary>
+        /// A scanner rebooted after a firmware update is back: the reboot ends. Without a
+        /// configuration to load after the firmware the update is complete.
+        /// </summary>
+        private static void RebootedScannerFound(ScannerEx row)
+        {
+            row.IsRebooting = false;
+            if (row.FirmwareConfigurationUri.Trim() == "")
+            {
+                row.ActionMessage = "Update complete";
+                row.ShowActionCompleteIndicator = Visibility.Visible;
+                row.ShowActionProgress = Visibility.Hidden;
+                row.ConfigureAfterUpdate = false;
+            }
+        }
+
+        private static bool IsWaitingForReturn(ScannerEx row)
+        {
+            return row.IsRebooting || row.SetToDefaultCompletionDelay || row.IsChildSettoDefault;
+        }
+
+        private void MoveOffline(ScannerEx row)
+        {
+            row.StopTimers();
+            row.IsLost = false;
+            OnlineScannerList.Remove(row);
+            for (int i = OnlineScaleList.Count - 1; i >= 0; i--)
+            {
+                if (CascadedModel.IsScaleOf(OnlineScaleList[i], row))
+                {
+                    OnlineScaleList.RemoveAt(i);
+                }
+            }
+            row.TimeStamp = DateTime.Now;
+            // The online filter does not apply to the offline list.
+            row.RowVisibility = Visibility.Visible;
+            ScannerEx older = FindRow(OfflineScannerList, row.SerialNumber, row.Model);
+            if (older != null)
+            {
+                OfflineScannerList.Remove(older);
+            }
+            OfflineScannerList.Add(row);
+        }
+
+        /// <summary>Lost rows that no longer wait for their scanner go to the offline list.</summary>
+        private void RemoveLostRows()
+        {
+            foreach (ScannerEx row in new List<ScannerEx>(OnlineScannerList))
+            {
+                if (row.IsLost && !IsWaitingForReturn(row))
+                {
+                    MoveOffline(row);
+                }
+            }
+        }
+
+        #endregion
+
+        #region Timeouts (raised by the rows' timers, on a worker thread)
+
+        internal void RaiseConfigureAsyncTimeout(ScannerEx row)
+        {
+            ScanerConfigureAsyncTimeoutDelegate handler = ScanerConfigureAsyncTimeout;
+            if (handler != null)
+            {
+                handler(row);
+            }
+        }
+
+        internal void RaiseFirmwareUpdateAsyncTimeout(ScannerEx row)
+        {
+            ScanerFirmwareUpdateAsyncTimeoutDelegate handler = ScanerFirmwareUpdateAsyncTimeout;
+            if (handler != null)
+            {
+                handler(row);
+            }
+        }
+
+        internal void RaiseDelayTimeout(ScannerEx row, int code)
+        {
+            ScanerDelayTimeoutDelegate handler = ScanerDelayTimeout;
+            if (handler != null)
+            {
+                handler(row.SerialNumber, row.Model, code);
+            }
+            OnDispatcher(RemoveLostRows);
+        }
+
+        internal void RaiseRebootTimeout(ScannerEx row)
+        {
+            ScanerRebootTimeoutDelegate handler = ScanerRebootTimeout;
+            if (handler != null)
+            {
+                handler(row.SerialNumber, row.Model);
+            }
+            OnDispatcher(RemoveLostRows);
+        }
+
+        #endregion
+
+        private void OnDispatcher(Action action)
+        {
+            if (_Dispatcher == null || _Dispatcher.CheckAccess())
+            {
+                action();
+            }
+            else
+            {
+                _Dispatcher.Invoke(action);
+            }
+        }
+
+        private void SetField<T>(ref T field, T value, [CallerMemberName] string name = null)
+        {
+            if (Equals(field, value))
+            {
+                return;
+            }
+            field = value;
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(name));
+            }
+        }
+    }
+}

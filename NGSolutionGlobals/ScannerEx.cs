@@ -1,0 +1,584 @@
+using System;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Windows;
+using NGScannerCommunication;
+
+namespace NGSolutionGlobals
+{
+    /// <summary>
+    /// A row of the scanner lists: one scanner (Scanner) with the state of the action running on
+    /// it. It is also a Scanner (the configuration model), whose ConfigOptionsDictionary holds the
+    /// options of this scanner. Properties raise PropertyChanged so the tree shows every change.
+    /// </summary>
+    public class ScannerEx : Scanner, INotifyPropertyChanged
+    {
+        // Delay before a configure or firmware request is sent, so the new status shows first.
+        private const int AsyncStartDelay = 500;
+        // How long a reset to defaults may take before ScanerDelayTimeout is raised.
+        private const int SetToDefaultDelay = 60000;
+        // How long a rebooting scanner may stay lost before ScanerRebootTimeout is raised.
+        private const int RebootWait = 120000;
+
+        private static int _LastDelayCode = 0;
+
+        private readonly OneShotTimer _ConfigureTimer = new OneShotTimer();
+        private readonly OneShotTimer _FirmwareTimer = new OneShotTimer();
+        private readonly OneShotTimer _DelayTimer = new OneShotTimer();
+        private readonly OneShotTimer _RebootTimer = new OneShotTimer();
+
+        private RSMScanner _Scanner;
+        private string _Family = "";
+        private string _ActionMessage = "Available";
+        private int _ActionCompletePercentage = 0;
+        private string _ConfigurationName = "";
+        private bool _ConfigureAfterUpdate = false;
+        private string _CurrentActivity = "";
+        private int _DelayTimerHasCode = 0;
+        private string _FirmwareConfigurationUri = "";
+        private bool _IsChildSettoDefault = false;
+        private bool _IsHotSwapped = false;
+        private bool _IsRebooting = false;
+        private bool _IsSelected = false;
+        private bool _IsTemporarilyUnavailable = false;
+        private string _NewActivity = "";
+        private Visibility _RowVisibility = Visibility.Visible;
+        private string _RSMErrorMessage = null;
+        private bool _SetToDefaultCompletionDelay = false;
+        private Visibility _ShowActionCancel = Visibility.Collapsed;
+        private Visibility _ShowActionCompleteIndicator = Visibility.Collapsed;
+        private Visibility _ShowActionError = Visibility.Collapsed;
+        private Visibility _ShowActionInfoPanel = Visibility.Collapsed;
+        private Visibility _ShowActionProgress = Visibility.Collapsed;
+        private Visibility _ShowBusyIndicator = Visibility.Collapsed;
+        private bool _IsFading = false;
+        private DateTime _TimeStamp;
+        private object _UserState = null;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Creates the row of a scanner: "Available", no activity yet (CurrentActivity ""),
+        /// time stamp now.
+        /// </summary>
+        public ScannerEx(RSMScanner scanner)
+        {
+            _Scanner = scanner;
+            _ConfigurationName = scanner.ConfigName;
+            ConfigOptionsDictionary = scanner.ConfigOptions;
+            _TimeStamp = DateTime.Now;
+        }
+
+        #region Scanner data
+
+        /// <summary>The scanner of this row; replaced when the scanner is reported again.</summary>
+        public RSMScanner Scanner
+        {
+            get { return _Scanner; }
+            internal set
+            {
+                _Scanner = value;
+                OnPropertyChanged();
+                OnPropertyChanged("Model");
+                OnPropertyChanged("SerialNumber");
+                OnPropertyChanged("Firmware");
+                OnPropertyChanged("Family");
+                OnPropertyChanged("ParentScannerID");
+            }
+        }
+
+        public string Model
+        {
+            get { return _Scanner.Model; }
+            set
+            {
+                _Scanner.Model = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public string SerialNumber
+        {
+            get { return _Scanner.SerialNumber; }
+            set
+            {
+                _Scanner.SerialNumber = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public string Firmware
+        {
+            get { return _Scanner.Firmware; }
+            set
+            {
+                _Scanner.Firmware = value;
+                OnPropertyChanged();
+            }
+        }
+
+        /// <summary>
+        /// The scanner's family: the name of its plug-in, or its model when it has none (unless
+        /// set otherwise).
+        /// </summary>
+        public string Family
+        {
+            get
+            {
+                if (_Family != "")
+                {
+                    return _Family;
+                }
+                if (_Scanner.PlugIn != null && !string.IsNullOrEmpty(_Scanner.PlugIn.Name))
+                {
+                    return _Scanner.PlugIn.Name;
+                }
+                if (_Scanner.LatestPlugIn != null && !string.IsNullOrEmpty(_Scanner.LatestPlugIn.Name))
+                {
+                    return _Scanner.LatestPlugIn.Name;
+                }
+                return _Scanner.Model;
+            }
+            set { SetField(ref _Family, value ?? ""); }
+        }
+
+        /// <summary>Id of the host scanner; 0 or less for a root scanner.</summary>
+        public int ParentScannerID
+        {
+            get { return _Scanner.ParentScannerID; }
+            set
+            {
+                _Scanner.ParentScannerID = value;
+                OnPropertyChanged();
+            }
+        }
+
+        /// <summary>Row copy of the configuration name, kept in step with Scanner.ConfigName.</summary>
+        public string ConfigurationName
+        {
+            get { return _ConfigurationName; }
+            set { SetField(ref _ConfigurationName, value ?? ""); }
+        }
+
+        /// <summary>
+        /// Local time the row was discovered; for a row of the offline list, the time the scanner
+        /// was disconnected.
+        /// </summary>
+        public DateTime TimeStamp
+        {
+            get { return _TimeStamp; }
+            set { SetField(ref _TimeStamp, value); }
+        }
+
+        #endregion
+
+        #region Row state
+
+        /// <summary>Status text of the row; never null.</summary>
+        public string ActionMessage
+        {
+            get { return _ActionMessage; }
+            set
+            {
+                if (SetField(ref _ActionMessage, value ?? ""))
+                {
+                    OnPropertyChanged("IsBusy");
+                }
+            }
+        }
+
+        /// <summary>Progress of the running action, 0 to 100.</summary>
+        public int ActionCompletePercentage
+        {
+            get { return _ActionCompletePercentage; }
+            set { SetField(ref _ActionCompletePercentage, value); }
+        }
+
+        /// <summary>
+        /// True while an operation runs on the row: a firmware update, an upload, a cancel, a
+        /// reset to defaults or a reboot.
+        /// </summary>
+        public bool IsBusy
+        {
+            get
+            {
+                string message = _ActionMessage.Trim();
+                return _IsRebooting ||
+                    message == "Updating firmware:" ||
+                    message == "Uploading config:" ||
+                    message == "Cancelling:" ||
+                    message == "Resetting to default..." ||
+                    message.StartsWith("Reboot");
+            }
+        }
+
+        /// <summary>State of the row's activity ("" for a row just added).</summary>
+        public string CurrentActivity
+        {
+            get { return _CurrentActivity; }
+            set { SetField(ref _CurrentActivity, value ?? ""); }
+        }
+
+        /// <summary>The activity requested next.</summary>
+        public string NewActivity
+        {
+            get { return _NewActivity; }
+            set { SetField(ref _NewActivity, value ?? ""); }
+        }
+
+        /// <summary>Load FirmwareConfigurationUri once the scanner is back after its reboot.</summary>
+        public bool ConfigureAfterUpdate
+        {
+            get { return _ConfigureAfterUpdate; }
+            set { SetField(ref _ConfigureAfterUpdate, value); }
+        }
+
+        /// <summary>Configuration file to load after a firmware update; "" for none.</summary>
+        public string FirmwareConfigurationUri
+        {
+            get { return _FirmwareConfigurationUri; }
+            set { SetField(ref _FirmwareConfigurationUri, value ?? ""); }
+        }
+
+        /// <summary>Code of the running delay timer, passed back by ScanerDelayTimeout.</summary>
+        public int DelayTimerHasCode
+        {
+            get { return _DelayTimerHasCode; }
+            set { SetField(ref _DelayTimerHasCode, value); }
+        }
+
+        /// <summary>Held "Temporarily Unavailable" by its host's reset to defaults.</summary>
+        public bool IsChildSettoDefault
+        {
+            get { return _IsChildSettoDefault; }
+            set { SetField(ref _IsChildSettoDefault, value); }
+        }
+
+        /// <summary>Connected while hot-swap mode was on; hot-swap actions act on these rows.</summary>
+        public bool IsHotSwapped
+        {
+            get { return _IsHotSwapped; }
+            set { SetField(ref _IsHotSwapped, value); }
+        }
+
+        /// <summary>
+        /// The scanner reboots after a firmware update. While true the row shows "Rebooting...".
+        /// </summary>
+        public bool IsRebooting
+        {
+            get { return _IsRebooting; }
+            set
+            {
+                if (!SetField(ref _IsRebooting, value))
+                {
+                    return;
+                }
+                if (value)
+                {
+                    ActionMessage = "Rebooting...";
+                }
+                else
+                {
+                    _RebootTimer.Stop();
+                }
+                OnPropertyChanged("IsBusy");
+            }
+        }
+
+        public bool IsSelected
+        {
+            get { return _IsSelected; }
+            set { SetField(ref _IsSelected, value); }
+        }
+
+        public bool IsTemporarilyUnavailable
+        {
+            get { return _IsTemporarilyUnavailable; }
+            set { SetField(ref _IsTemporarilyUnavailable, value); }
+        }
+
+        /// <summary>Visible when the row passes the filter, Collapsed otherwise.</summary>
+        public Visibility RowVisibility
+        {
+            get { return _RowVisibility; }
+            set { SetField(ref _RowVisibility, value); }
+        }
+
+        /// <summary>Error detail of the row; null for none.</summary>
+        public string RSMErrorMessage
+        {
+            get { return _RSMErrorMessage; }
+            set { SetField(ref _RSMErrorMessage, value); }
+        }
+
+        /// <summary>
+        /// True starts the delay of a reset to defaults (with a new DelayTimerHasCode); when it
+        /// ends, the binder raises ScanerDelayTimeout and this goes back to false. False stops it.
+        /// </summary>
+        public bool SetToDefaultCompletionDelay
+        {
+            get { return _SetToDefaultCompletionDelay; }
+            set
+            {
+                if (!SetField(ref _SetToDefaultCompletionDelay, value))
+                {
+                    return;
+                }
+                if (value)
+                {
+                    int code = Interlocked.Increment(ref _LastDelayCode);
+                    DelayTimerHasCode = code;
+                    _DelayTimer.Start(SetToDefaultDelay, () => DelayTimerElapsed(code));
+                }
+                else
+                {
+                    _DelayTimer.Stop();
+                }
+            }
+        }
+
+        /// <summary>Token of the running operation, compared by reference with e.UserState.</summary>
+        public object UserState
+        {
+            get { return _UserState; }
+            set
+            {
+                // Always stored: callers compare the very object they set.
+                _UserState = value;
+                OnPropertyChanged();
+            }
+        }
+
+        #endregion
+
+        #region Visual state
+
+        public Visibility ShowActionCancel
+        {
+            get { return _ShowActionCancel; }
+            set { SetField(ref _ShowActionCancel, value); }
+        }
+
+        public Visibility ShowActionCompleteIndicator
+        {
+            get { return _ShowActionCompleteIndicator; }
+            set { SetField(ref _ShowActionCompleteIndicator, value); }
+        }
+
+        public Visibility ShowActionError
+        {
+            get { return _ShowActionError; }
+            set { SetField(ref _ShowActionError, value); }
+        }
+
+        public Visibility ShowActionInfoPanel
+        {
+            get { return _ShowActionInfoPanel; }
+            set { SetField(ref _ShowActionInfoPanel, value); }
+        }
+
+        public Visibility ShowActionProgress
+        {
+            get { return _ShowActionProgress; }
+            set { SetField(ref _ShowActionProgress, value); }
+        }
+
+        /// <summary>Visibility of the row's busy indicator (see ShowBusyHighlighter).</summary>
+        public Visibility ShowBusyIndicator
+        {
+            get { return _ShowBusyIndicator; }
+            private set { SetField(ref _ShowBusyIndicator, value); }
+        }
+
+        /// <summary>True while the row's busy highlight fades (see ShowBusyHighlighter).</summary>
+        public bool IsFading
+        {
+            get { return _IsFading; }
+            private set { SetField(ref _IsFading, value); }
+        }
+
+        /// <summary>
+        /// Flags a busy row on which a new action was asked: shows its busy indicator and starts
+        /// its fade.
+        /// </summary>
+        public void ShowBusyHighlighter()
+        {
+            ShowBusyIndicator = Visibility.Visible;
+            IsFading = true;
+        }
+
+        public void StopBusyIndicator()
+        {
+            ShowBusyIndicator = Visibility.Collapsed;
+        }
+
+        public void StopFader()
+        {
+            IsFading = false;
+        }
+
+        #endregion
+
+        #region Timers
+
+        /// <summary>The binder the row belongs to; it raises the timers' events.</summary>
+        internal FindMultipleScannerData Binder { get; set; }
+
+        /// <summary>The scanner was lost but the row is kept until it comes back (or times out).</summary>
+        internal bool IsLost { get; set; }
+
+        /// <summary>Shortly after, the binder raises ScanerConfigureAsyncTimeout with this row.</summary>
+        public void StartConfigureAsyncTimer()
+        {
+            _ConfigureTimer.Start(AsyncStartDelay, () =>
+            {
+                FindMultipleScannerData binder = Binder;
+                if (binder != null)
+                {
+                    binder.RaiseConfigureAsyncTimeout(this);
+                }
+            });
+        }
+
+        /// <summary>Shortly after, the binder raises ScanerFirmwareUpdateAsyncTimeout with this row.</summary>
+        public void StartFirmwareUpdateAsyncTimer()
+        {
+            _FirmwareTimer.Start(AsyncStartDelay, () =>
+            {
+                FindMultipleScannerData binder = Binder;
+                if (binder != null)
+                {
+                    binder.RaiseFirmwareUpdateAsyncTimeout(this);
+                }
+            });
+        }
+
+        /// <summary>Starts the wait for a rebooting scanner that was lost, unless it runs already.</summary>
+        internal void StartRebootTimer()
+        {
+            if (!_RebootTimer.IsRunning)
+            {
+                _RebootTimer.Start(RebootWait, RebootTimerElapsed);
+            }
+        }
+
+        internal void StopTimers()
+        {
+            _ConfigureTimer.Stop();
+            _FirmwareTimer.Stop();
+            _DelayTimer.Stop();
+            _RebootTimer.Stop();
+        }
+
+        private void DelayTimerElapsed(int code)
+        {
+            // The delay is over; the flag drops without restarting anything.
+            if (SetField(ref _SetToDefaultCompletionDelay, false, "SetToDefaultCompletionDelay"))
+            {
+                FindMultipleScannerData binder = Binder;
+                if (binder != null)
+                {
+                    binder.RaiseDelayTimeout(this, code);
+                }
+            }
+        }
+
+        private void RebootTimerElapsed()
+        {
+            // The scanner did not come back in time.
+            IsRebooting = false;
+            ActionMessage = "Disconnected";
+            FindMultipleScannerData binder = Binder;
+            if (binder != null)
+            {
+                binder.RaiseRebootTimeout(this);
+            }
+        }
+
+        /// <summary>
+        /// A timer that fires once, on a worker thread, unless it is stopped or started again
+        /// before.
+        /// </summary>
+        private sealed class OneShotTimer
+        {
+            private readonly object _Lock = new object();
+            private Timer _Timer;
+
+            public bool IsRunning
+            {
+                get
+                {
+                    lock (_Lock)
+                    {
+                        return _Timer != null;
+                    }
+                }
+            }
+
+            public void Start(int dueTime, Action elapsed)
+            {
+                lock (_Lock)
+                {
+                    StopTimer();
+                    Timer timer = null;
+                    timer = new Timer(state =>
+                    {
+                        lock (_Lock)
+                        {
+                            // Stopped or started again meanwhile.
+                            if (_Timer != timer)
+                            {
+                                return;
+                            }
+                            StopTimer();
+                        }
+                        // Runs outside the lock.
+                        elapsed();
+                    });
+                    _Timer = timer;
+                    timer.Change(dueTime, Timeout.Infinite);
+                }
+            }
+
+            public void Stop()
+            {
+                lock (_Lock)
+                {
+                    StopTimer();
+                }
+            }
+
+            private void StopTimer()
+            {
+                if (_Timer != null)
+                {
+                    _Timer.Dispose();
+                    _Timer = null;
+                }
+            }
+        }
+
+        #endregion
+
+        private bool SetField<T>(ref T field, T value, [CallerMemberName] string name = null)
+        {
+            if (Equals(field, value))
+            {
+                return false;
+            }
+            field = value;
+            OnPropertyChanged(name);
+            return true;
+        }
+
+        private void OnPropertyChanged([CallerMemberName] string name = null)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(name));
+            }
+        }
+    }
+}
