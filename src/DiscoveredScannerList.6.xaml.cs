@@ -214,7 +214,7 @@ namespace NGDiscoveredScannerListContent
 
             for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
             {
-                DiscoveredScannerListItem dpi = FindScannerDataBINDER.OnlineScannerList[i];
+                ScannerEx dpi = FindScannerDataBINDER.OnlineScannerList[i];
 
                 // Hidden rows, and rows that are updating, uploading, rebooting or temporarily
                 // unavailable, are skipped, so a flash request does not disturb those devices.
@@ -240,7 +240,7 @@ namespace NGDiscoveredScannerListContent
         {
             for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
             {
-                DiscoveredScannerListItem dpi = FindScannerDataBINDER.OnlineScannerList[i];
+                ScannerEx dpi = FindScannerDataBINDER.OnlineScannerList[i];
 
                 if (dpi.RowVisibility == Visibility.Visible && dpi.ActionMessage.Trim() != "Updating firmware:" &&
                     dpi.ActionMessage.Trim() != "Temporarily Unavailable" && dpi.ActionMessage.Trim() != "Uploading config:" &&
@@ -262,7 +262,7 @@ namespace NGDiscoveredScannerListContent
             UpdateSelection();
             for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
             {
-                DiscoveredScannerListItem dpi = FindScannerDataBINDER.OnlineScannerList[i];
+                ScannerEx dpi = FindScannerDataBINDER.OnlineScannerList[i];
                 if (dpi.IsSelected && !dpi.IsBusy)
                 {
                     // Any message containing "ERROR" in any letter case uses the error flash
@@ -294,7 +294,7 @@ namespace NGDiscoveredScannerListContent
         {
             for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
             {
-                DiscoveredScannerListItem dpi = FindScannerDataBINDER.OnlineScannerList[i];
+                ScannerEx dpi = FindScannerDataBINDER.OnlineScannerList[i];
                 if (dpi.IsSelected && !dpi.IsBusy)
                 {
                     if (dpi.ActionMessage.ToUpper().Contains("ERROR"))
@@ -505,10 +505,20 @@ namespace NGDiscoveredScannerListContent
 
         private void btnFilters_Click(object sender, RoutedEventArgs e)
         {
+            if (!_FilterPanelPositioned)
+            {
+                PositionFilterPanels();
+            }
+            ucFilter.Visibility = Visibility.Visible;
         }
 
         private void btnFiltersOffline_Click(object sender, RoutedEventArgs e)
         {
+            if (!_FilterPanelPositioned)
+            {
+                PositionFilterPanels();
+            }
+            ucFilterOffline.Visibility = Visibility.Visible;
         }
 
         private void PositionFilterPanels()

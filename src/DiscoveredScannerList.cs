@@ -6,11 +6,10 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using NGSolutionGlobals;
-using NGSolutionGlobals.GlobalEnumerations;
+using static NGSolutionGlobals.GlobalEnumerations;
 using NGApplicationManager;
 using NGScannerCommunication;
 using NGDialogs;
-using NGCustomControls.MenuBar;
 
 namespace NGDiscoveredScannerListContent
 {

@@ -197,6 +197,12 @@ namespace NGDiscoveredScannerListContent
         #region Filter Handlers
         void ucFilter_ClearFilter()
         {
+            for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
+            {
+                FindScannerDataBINDER.OnlineScannerList[i].RowVisibility = Visibility.Visible;
+            }
+            FindScannerDataBINDER.OnlineCascadedScannerList = CascadedModel.CreateCascadedModel(FindScannerDataBINDER.OnlineScannerList, FindScannerDataBINDER.OnlineScaleList);
+            ucOnlineList.treeView1.ItemsSource = FindScannerDataBINDER.OnlineCascadedScannerList;
         }
 
         private void refreshScannerList()
@@ -255,6 +261,8 @@ namespace NGDiscoveredScannerListContent
 
         void ucFilter_CloseFilter()
         {
+            btnFilters.Tag = "Collapse";
+            ucFilter.Visibility = Visibility.Collapsed;
         }
   
         /// <summary>
