@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace NGDiscoveredScannerListExample
+{
+    public partial class App : Application
+    {
+    }
+}
