@@ -44,9 +44,11 @@ namespace NGDialogs
             List<ScannerPlugInVersion> versions = new List<ScannerPlugInVersion>();
             foreach (ScannerPlugInVersion version in plugin.ScannerPlugInVersionList.Values)
             {
-                if (!multiple
+                // Only versions for the scanner's model are offered; the tab skips the others.
+                bool fits = version.SupportedModels.Exists(m => string.Equals(m, scanner.Model, System.StringComparison.OrdinalIgnoreCase));
+                if (fits && (!multiple
                     || version.FirmwareDownloadCapability == GlobalEnumerations.FirmwareDownloadCapabilities.FirmwareDownloadOnlyMultiple
-                    || version.FirmwareDownloadCapability == GlobalEnumerations.FirmwareDownloadCapabilities.FirmwareDownloadAndConfigurationMultiple)
+                    || version.FirmwareDownloadCapability == GlobalEnumerations.FirmwareDownloadCapabilities.FirmwareDownloadAndConfigurationMultiple))
                 {
                     versions.Add(version);
                 }

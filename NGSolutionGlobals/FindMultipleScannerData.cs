@@ -181,18 +181,7 @@ namespace NGSolutionGlobals
                 ScannerEx row = FindRow(OnlineScannerList, scanner.SerialNumber, scanner.Model);
                 if (row != null)
                 {
-                    if (IsWaitingForReturn(row))
-                    {
-                        row.IsLost = true;
-                        if (row.IsRebooting)
-                        {
-                            row.StartRebootTimer();
-                        }
-                    }
-                    else
-                    {
-                        MoveOffline(row);
-                    }
+                    TakeOffline(row);
                 }
                 RemoveLostRows();
             });
@@ -205,9 +194,8 @@ namespace NGSolutionGlobals
             {
                 foreach (ScannerEx row in new List<ScannerEx>(OnlineScannerList))
                 {
-                    MoveOffline(row);
+                    TakeOffline(row);
                 }
-                OnlineScaleList.Clear();
             });
         }
 
@@ -281,6 +269,26 @@ namespace NGSolutionGlobals
                 row.ShowActionCompleteIndicator = Visibility.Visible;
                 row.ShowActionProgress = Visibility.Hidden;
                 row.ConfigureAfterUpdate = false;
+            }
+        }
+
+        /// <summary>
+        /// The scanner of the row is gone: a row that waits for its scanner to come back (reboot,
+        /// reset to defaults) stays, marked lost; any other row goes to the offline list.
+        /// </summary>
+        private void TakeOffline(ScannerEx row)
+        {
+            if (IsWaitingForReturn(row))
+            {
+                row.IsLost = true;
+                if (row.IsRebooting)
+                {
+                    row.StartRebootTimer();
+                }
+            }
+            else
+            {
+                MoveOffline(row);
             }
         }
 

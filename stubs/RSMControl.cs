@@ -72,6 +72,8 @@ namespace NGScannerCommunication
         private readonly object _Lock = new object();
         private readonly List<SimulatedScanner> _Scanners = new List<SimulatedScanner>();
         private readonly List<Job> _Jobs = new List<Job>();
+        // Cancels that came before their job started (the tab starts a job shortly after showing it).
+        private readonly HashSet<object> _CancelledBeforeStart = new HashSet<object>();
         private readonly FileSystemWatcher _Watcher;
         private readonly Timer _ReadTimer;
         // 1 while a changed scanners file is being read and its events raised.
@@ -576,12 +578,18 @@ namespace NGScannerCommunication
         {
             lock (_Lock)
             {
+                bool running = false;
                 foreach (Job job in _Jobs)
                 {
                     if (Equals(job.UserState, userState))
                     {
                         job.CancelRequested = true;
+                        running = true;
                     }
+                }
+                if (!running && userState != null)
+                {
+                    _CancelledBeforeStart.Add(userState);
                 }
             }
         }
@@ -690,6 +698,7 @@ namespace NGScannerCommunication
             job.UserState = userState;
             lock (_Lock)
             {
+                job.CancelRequested = userState != null && _CancelledBeforeStart.Remove(userState);
                 _Jobs.Add(job);
             }
             return job;
