@@ -401,6 +401,10 @@ namespace NGApplicationManager
                         : Path.GetFullPath(Path.Combine(baseDirectory, versionElement.GetAttribute("configuration")));
                     version.FirmwareDownloadCapability = (GlobalEnumerations.FirmwareDownloadCapabilities)Enum.Parse(typeof(GlobalEnumerations.FirmwareDownloadCapabilities), versionElement.GetAttribute("capability"), true);
                     version.SupportedModels = ReadModels(versionElement);
+                    if (versionElement.GetAttribute("configurationType") != "")
+                    {
+                        version.ConfigurationType = (GlobalEnumerations.ConfigurationTypes)Enum.Parse(typeof(GlobalEnumerations.ConfigurationTypes), versionElement.GetAttribute("configurationType"), true);
+                    }
                     plugIn.ScannerPlugInVersionList[version.Firmware] = version;
 
                     if (plugIn.Firmware == "" || CompareFirmware(version.Firmware, plugIn.Firmware) > 0)

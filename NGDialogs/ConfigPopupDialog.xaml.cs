@@ -79,7 +79,7 @@ namespace NGDialogs
             item.ConfigurationFileUri = loadConfiguration ? version.ConfigurationFile : "";
             item.PlugInVersionObject = version;
             // Corrupted tells the tab not to load a configuration after the update.
-            item.ConfigurationType = loadConfiguration ? GlobalEnumerations.ConfigurationTypes.Custom : GlobalEnumerations.ConfigurationTypes.Corrupted;
+            item.ConfigurationType = loadConfiguration ? version.ConfigurationType : GlobalEnumerations.ConfigurationTypes.Corrupted;
             ReturnDataObject = item;
             DialogResult = true;
         }

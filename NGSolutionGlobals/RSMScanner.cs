@@ -148,6 +148,15 @@ namespace NGScannerCommunication
         /// <summary>The scanner the scale is attached to, or null.</summary>
         public RSMScanner ParentScanner { get; set; }
 
+        // What the online tree's columns show for a scale row (they read Item.Scanner.Model, ...).
+        public RSMScale Scanner { get { return this; } }
+
+        public string Model { get { return "Scale"; } }
+
+        public string SerialNumber { get { return ParentScanner != null ? ParentScanner.SerialNumber : ""; } }
+
+        public string Firmware { get { return ""; } }
+
         internal RSMScale Clone()
         {
             return (RSMScale)MemberwiseClone();

@@ -40,6 +40,9 @@ namespace NGScannerCommunication
         /// <summary>Full path of the configuration file that goes with it; may be "".</summary>
         public string ConfigurationFile { get; set; } = "";
 
+        /// <summary>Default: after the update the scanner is reset to defaults instead of loading the file.</summary>
+        public GlobalEnumerations.ConfigurationTypes ConfigurationType { get; set; } = GlobalEnumerations.ConfigurationTypes.Custom;
+
         public List<string> SupportedModels { get; set; } = new List<string>();
 
         public GlobalEnumerations.FirmwareDownloadCapabilities FirmwareDownloadCapability { get; set; }

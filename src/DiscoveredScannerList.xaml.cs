@@ -748,6 +748,7 @@ namespace NGDiscoveredScannerListContent
         private void NoScannersFound()
         {
             FindScannerDataBINDER.RemoveAll();
+            ucFilter_ApplyFilter();
             ucBusyIndicator.StopAnimation();
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
         }

@@ -297,7 +297,7 @@ namespace NGDiscoveredScannerListContent
         {
             MessageDialog md = new MessageDialog();
             // The error text comes from the button's tooltip, which is bound to the row's
-            // ActionMessage.
+            // RSMErrorMessage.
             md.SetMessageDialogType(GlobalEnumerations.MessageDialogType.ScannerStatus, (sender as Button).ToolTip.ToString());
             md.Owner = NGApplicationManager.ApplicationManager.GetManager().MainWindowObject as Window;
             md.ShowDialog();
