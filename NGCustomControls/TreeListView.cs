@@ -1,3 +1,5 @@
+using System.Collections;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -26,7 +28,28 @@ namespace NGCustomControls
             get { return _columns; }
         }
 
-        protected override DependencyObject GetContainerForItemOverride()
+        /// <summary>
+        /// A new ItemsSource (the tab rebuilds its tree model after every change) keeps the sort
+        /// that a column header click put on the old one.
+        /// </summary>
+        protected override void OnItemsSourceChanged(IEnumerable oldValue, IEnumerable newValue)
+        {
+            base.OnItemsSourceChanged(oldValue, newValue);
+            if (oldValue != null && newValue != null)
+            {
+                ICollectionView oldView = CollectionViewSource.GetDefaultView(oldValue);
+                ICollectionView newView = CollectionViewSource.GetDefaultView(newValue);
+                if (oldView != null && newView != null && newView.SortDescriptions.Count == 0)
+                {
+                    foreach (SortDescription sort in oldView.SortDescriptions)
+                    {
+                        newView.SortDescriptions.Add(sort);
+                    }
+                }
+            }
+        }
+
+                protected override DependencyObject GetContainerForItemOverride()
         {
             return new TreeListViewItem(_columns, 0);
         }

@@ -1,7 +1,10 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Input;
 using NGApplicationManager;
+using NGScannerCommunication;
+using NGSolutionGlobals;
 
 namespace NGDiscoveredScannerListExample
 {
@@ -16,6 +19,26 @@ namespace NGDiscoveredScannerListExample
             ApplicationManager.GetManager().MainWindowObject = this;
             InitializeComponent();
             ucDSL.TabGUID = Guid.NewGuid();
+            AddHandler(NGGlobalActionsRoutedEvents.NGActionRoutedEvent, new RoutedEventHandler(OnNGAction));
+        }
+
+        /// <summary>
+        /// StartApp asks the host to open a scanner's plug-in; the plug-ins are parts of the larger
+        /// program, so this host only says which one it would open. The tab leaves the wait cursor
+        /// for the handler to restore.
+        /// </summary>
+        private void OnNGAction(object sender, RoutedEventArgs e)
+        {
+            NGGlobalActionsRoutedEventArgs args = e as NGGlobalActionsRoutedEventArgs;
+            RSMScanner scanner = args == null ? null : args.DataObject as RSMScanner;
+            if (scanner == null || args.ConfigMenuAction != GlobalEnumerations.GlobalActions.StartApp)
+            {
+                return;
+            }
+            e.Handled = true;
+            Mouse.OverrideCursor = null;
+            ScannerPlugIn plugIn = scanner.PlugIn.IsAvailable ? scanner.PlugIn : scanner.LatestPlugIn;
+            MessageBox.Show(this, "Opening the plug-in \"" + plugIn.Name + "\" for scanner " + scanner.Model + " (serial " + scanner.SerialNumber + ").", "Start plug-in");
         }
 
         /// <summary>

@@ -606,7 +606,9 @@ namespace NGDiscoveredScannerListContent
                     }
                 }
                 ucOnlineList.SelectAllTreeViewItems();
-                ToggleButtons();
+                // With hot swap enabled, the menus stay disabled, as in ucOnlineList_TVSelectionChanged.
+                if (cbEnableHotSwap.IsChecked == false)
+                    ToggleButtons();
             }
         }
 
