@@ -324,20 +324,8 @@ namespace NGScannerCommunication
         /// </summary>
         public void UpdateScannerFirmwareAsync(object userState, RSMScanner scanner, string firmwareFile)
         {
-            Job job = StartJob(userState);
-            ThreadPool.QueueUserWorkItem(delegate
-            {
-                RSMStatus status = RSMStatus.STATUS_SUCCESS;
-                try
-                {
-                    status = UpdateFirmware(job, scanner, firmwareFile);
-                }
-                finally
-                {
-                    EndJob(job);
-                }
-                RaiseCompleted(UpdateFirmwareCompleted, status, userState);
-            });
+            RunJob(userState, job => UpdateFirmware(job, scanner, firmwareFile),
+                status => RaiseCompleted(UpdateFirmwareCompleted, status, userState));
         }
 
         private RSMStatus UpdateFirmware(Job job, RSMScanner scanner, string firmwareFile)
@@ -450,20 +438,8 @@ namespace NGScannerCommunication
         /// </summary>
         public void ConfigureScannersAsync(object userState, RSMScanner scanner, string configurationFile)
         {
-            Job job = StartJob(userState);
-            ThreadPool.QueueUserWorkItem(delegate
-            {
-                RSMStatus status = RSMStatus.STATUS_SUCCESS;
-                try
-                {
-                    status = Configure(job, scanner, configurationFile);
-                }
-                finally
-                {
-                    EndJob(job);
-                }
-                RaiseCompleted(ConfigureScannersCompleted, status, userState);
-            });
+            RunJob(userState, job => Configure(job, scanner, configurationFile),
+                status => RaiseCompleted(ConfigureScannersCompleted, status, userState));
         }
 
         private RSMStatus Configure(Job job, RSMScanner scanner, string configurationFile)
@@ -689,6 +665,25 @@ namespace NGScannerCommunication
                 {
                     RaiseDiscovery(ScannersFound, found.ToArray());
                 }
+            });
+        }
+
+        /// <summary>On a worker thread: runs the job, then reports its status once it has ended.</summary>
+        private void RunJob(object userState, Func<Job, RSMStatus> work, Action<RSMStatus> completed)
+        {
+            Job job = StartJob(userState);
+            ThreadPool.QueueUserWorkItem(delegate
+            {
+                RSMStatus status = RSMStatus.STATUS_SUCCESS;
+                try
+                {
+                    status = work(job);
+                }
+                finally
+                {
+                    EndJob(job);
+                }
+                completed(status);
             });
         }
 
