@@ -294,7 +294,7 @@ namespace NGSolutionGlobals
 
         private static bool IsWaitingForReturn(ScannerEx row)
         {
-            return row.IsRebooting || row.SetToDefaultCompletionDelay || row.IsChildSettoDefault;
+            return row.IsRebooting || (row.SetToDefaultCompletionDelay && row.ActionMessage.Contains("Resetting")) || row.IsChildSettoDefault;
         }
 
         private void MoveOffline(ScannerEx row)

@@ -184,6 +184,11 @@ namespace NGSolutionGlobals
                 if (SetField(ref _ActionMessage, value ?? ""))
                 {
                     OnPropertyChanged("IsBusy");
+                    // The progress bar belongs to a running operation.
+                    if (!IsBusy)
+                    {
+                        ShowActionProgress = Visibility.Collapsed;
+                    }
                 }
             }
         }
@@ -347,6 +352,9 @@ namespace NGSolutionGlobals
                 // Always stored: callers compare the very object they set.
                 _UserState = value;
                 OnPropertyChanged();
+                // A new operation on the row ends the wait of an earlier reset to defaults, so
+                // that wait's timeout does not act on the new operation.
+                SetToDefaultCompletionDelay = false;
             }
         }
 

@@ -24,7 +24,8 @@
 //   bluetooth        eBluetoothState name: Disabled (not a Bluetooth scanner), Lost, Paired or
 //                    Enabled (default Disabled).
 //   id, parent       integers; a scanner attached to a host or cradle has parent = the host's id,
-//                    a root scanner has parent 0 (defaults 0).
+//                    a root scanner has parent 0 (defaults 0). Removing a host removes the
+//                    scanners attached to it too.
 //   manufactured     date of manufacture, yyyy-MM-dd (optional).
 //   <scale/>         optional: a scale is attached to the scanner.
 //   <option .../>    the configuration options the scanner reports (id/value pairs).
@@ -203,6 +204,9 @@ namespace NGScannerCommunication
         /// </summary>
         private void Merge(List<SimulatedScanner> read, List<RSMScanner> found, List<RSMScanner> lost)
         {
+            // A scanner attached to a host that is not in the file is not reachable either.
+            List<SimulatedScanner> file = read;
+            read = file.FindAll(s => s.ParentId <= 0 || file.Exists(h => h != s && h.Id == s.ParentId));
             lock (_Lock)
             {
                 for (int i = _Scanners.Count - 1; i >= 0; i--)
