@@ -30,11 +30,20 @@ namespace NGCustomControls
 
         /// <summary>
         /// A new ItemsSource (the tab rebuilds its tree model after every change) keeps the sort
-        /// that a column header click put on the old one.
+        /// that a column header click put on the old one, and columns of automatic width size
+        /// again to the new rows.
         /// </summary>
         protected override void OnItemsSourceChanged(IEnumerable oldValue, IEnumerable newValue)
         {
             base.OnItemsSourceChanged(oldValue, newValue);
+            foreach (GridViewColumn column in _columns)
+            {
+                if (double.IsNaN(column.Width))
+                {
+                    column.Width = column.ActualWidth;
+                    column.Width = double.NaN;
+                }
+            }
             if (oldValue != null && newValue != null)
             {
                 ICollectionView oldView = CollectionViewSource.GetDefaultView(oldValue);
