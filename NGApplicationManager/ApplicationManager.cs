@@ -63,12 +63,12 @@ namespace NGApplicationManager
         /// <summary>The scanner open in the statistics view (set by the host; null when none is open).</summary>
         public RSMScanner StatsViewScanner { get; set; }
 
-        /// <summary>The discovered scanner list's data, handed over by the tab.</summary>
-        public FindMultipleScannerData DSLData { get; private set; }
+        // The discovered scanner list's data, handed over by the tab.
+        private FindMultipleScannerData _DSLData;
 
         public void SetDSLData(FindMultipleScannerData findMultipleScannerData)
         {
-            DSLData = findMultipleScannerData;
+            _DSLData = findMultipleScannerData;
         }
 
         public bool IsSelectedInDataView(ScannerEx scanner)
@@ -195,7 +195,6 @@ namespace NGApplicationManager
                     return configuration;
                 }
 
-                configuration.Name = document.DocumentElement.GetAttribute("name");
                 foreach (XmlNode model in document.DocumentElement.SelectNodes("models/model"))
                 {
                     configuration.SupportedModels.Add(model.InnerText.Trim());
@@ -203,7 +202,6 @@ namespace NGApplicationManager
                 foreach (XmlElement option in document.DocumentElement.SelectNodes("options/option"))
                 {
                     ConfigOption configOption = new ConfigOption();
-                    configOption.CurrentValue = new ConfigOptionValue();
                     configOption.CurrentValue.Value = option.GetAttribute("value");
                     configuration.ConfigOptionsDictionary[option.GetAttribute("id")] = configOption;
                 }
@@ -222,16 +220,7 @@ namespace NGApplicationManager
         /// </summary>
         public ScannerPlugIn GetSupportedPlugin(RSMScanner scanner)
         {
-            ScannerPlugIn plugIn = FindPlugIn(scanner.Model);
-            if (plugIn != null)
-            {
-                return plugIn;
-            }
-
-            plugIn = new ScannerPlugIn();
-            plugIn.IsAvailable = false;
-            plugIn.Status = GlobalEnumerations.ScannerPluginStatuses.NotInstalled;
-            return plugIn;
+            return FindPlugIn(scanner.Model) ?? new ScannerPlugIn();
         }
 
         // The newest plug-in (highest firmware) that supports the scanner's model.
@@ -343,30 +332,24 @@ namespace NGApplicationManager
 
         private void RSMControl_GetLocalScannersProgressChanged(object sender, GetScannersProgressChangedEventArgs e)
         {
-            if (e.Scanners != null)
-            {
-                foreach (RSMScanner scanner in e.Scanners)
-                {
-                    SetPlugIns(scanner);
-                }
-            }
+            SetPlugIns(e.Scanners);
         }
 
         private void RSMControl_ScannersFound(object sender, RSMScannerDiscoveryArgs e)
         {
-            if (e.Scanners != null)
-            {
-                foreach (RSMScanner scanner in e.Scanners)
-                {
-                    SetPlugIns(scanner);
-                }
-            }
+            SetPlugIns(e.Scanners);
         }
 
-        private void SetPlugIns(RSMScanner scanner)
+        private void SetPlugIns(IEnumerable<RSMScanner> scanners)
         {
-            scanner.PlugIn = GetSupportedPlugin(scanner);
-            scanner.LatestPlugIn = GetLatestPlugin(scanner);
+            if (scanners != null)
+            {
+                foreach (RSMScanner scanner in scanners)
+                {
+                    scanner.PlugIn = GetSupportedPlugin(scanner);
+                    scanner.LatestPlugIn = GetLatestPlugin(scanner);
+                }
+            }
         }
 
         /// <summary>

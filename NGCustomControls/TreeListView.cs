@@ -58,7 +58,7 @@ namespace NGCustomControls
             }
         }
 
-                protected override DependencyObject GetContainerForItemOverride()
+        protected override DependencyObject GetContainerForItemOverride()
         {
             return new TreeListViewItem(_columns, 0);
         }

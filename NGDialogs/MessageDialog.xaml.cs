@@ -14,7 +14,6 @@ namespace NGDialogs
         public MessageDialog()
         {
             InitializeComponent();
-            ActionType = GlobalEnumerations.MessageActionType.CANCEL;
         }
 
         /// <summary>
@@ -114,7 +113,7 @@ namespace NGDialogs
                     AddOK();
                     break;
                 case GlobalEnumerations.MessageDialogType.ScannerStatus:
-                    SetText("Scanner status", StatusText(data));
+                    SetText("Scanner status", text);
                     AddOK();
                     break;
                 case GlobalEnumerations.MessageDialogType.WhatIsThisDialog:
@@ -135,10 +134,6 @@ namespace NGDialogs
                     AddButton("Contact support", GlobalEnumerations.MessageActionType.ShowContactSupportDialog, false, false);
                     AddButton("Refresh", GlobalEnumerations.MessageActionType.Refresh, false, false);
                     AddButton("Close", GlobalEnumerations.MessageActionType.CANCEL, true, true);
-                    break;
-                default:
-                    SetText("Message", type.ToString());
-                    AddOK();
                     break;
             }
         }
@@ -212,25 +207,6 @@ namespace NGDialogs
                 return "The scanner already has its latest firmware.";
             }
             return "The scanner's firmware is newer than the one it offers.";
-        }
-
-        /// <summary>
-        /// The status text of a row: the string the caller passes, or the row's status and error
-        /// text.
-        /// </summary>
-        private static string StatusText(object data)
-        {
-            ScannerEx row = data as ScannerEx;
-            if (row != null)
-            {
-                string status = "Scanner " + ScannerName(row) + ": " + row.ActionMessage;
-                if (!string.IsNullOrEmpty(row.RSMErrorMessage))
-                {
-                    status += "\n\n" + row.RSMErrorMessage;
-                }
-                return status;
-            }
-            return data == null ? "" : data.ToString();
         }
     }
 }

@@ -37,15 +37,9 @@ namespace NGSolutionGlobals
 
         private readonly Dispatcher _Dispatcher;
 
-        private ObservableCollection<ScannerEx> _OnlineScannerList = new ObservableCollection<ScannerEx>();
-        private ObservableCollection<ScannerEx> _OfflineScannerList = new ObservableCollection<ScannerEx>();
-        private ObservableCollection<RSMScale> _OnlineScaleList = new ObservableCollection<RSMScale>();
-        private ObservableCollection<CascadedModel> _OnlineCascadedScannerList = new ObservableCollection<CascadedModel>();
-        private ObservableCollection<OfflineCascadedModel> _OfflineCascadedScannerList = new ObservableCollection<OfflineCascadedModel>();
         private string _FilteredCountMessage = "";
         private bool _ActionEnabled = true;
         private bool _HotSwap = false;
-        private GlobalEnumerations.ScannerContext _Context = GlobalEnumerations.ScannerContext.FindMultipleScannersEx;
 
         /// <summary>
         /// The dispatcher is the one of the tree the lists are shown in; changes to the
@@ -58,37 +52,17 @@ namespace NGSolutionGlobals
 
         #region Properties
 
-        public ObservableCollection<ScannerEx> OnlineScannerList
-        {
-            get { return _OnlineScannerList; }
-            set { SetField(ref _OnlineScannerList, value); }
-        }
+        public ObservableCollection<ScannerEx> OnlineScannerList { get; } = new ObservableCollection<ScannerEx>();
 
         /// <summary>Rows of the disconnected scanners; TimeStamp is the disconnect time.</summary>
-        public ObservableCollection<ScannerEx> OfflineScannerList
-        {
-            get { return _OfflineScannerList; }
-            set { SetField(ref _OfflineScannerList, value); }
-        }
+        public ObservableCollection<ScannerEx> OfflineScannerList { get; } = new ObservableCollection<ScannerEx>();
 
         /// <summary>Scales attached to the online scanners.</summary>
-        public ObservableCollection<RSMScale> OnlineScaleList
-        {
-            get { return _OnlineScaleList; }
-            set { SetField(ref _OnlineScaleList, value); }
-        }
+        public ObservableCollection<RSMScale> OnlineScaleList { get; } = new ObservableCollection<RSMScale>();
 
-        public ObservableCollection<CascadedModel> OnlineCascadedScannerList
-        {
-            get { return _OnlineCascadedScannerList; }
-            set { SetField(ref _OnlineCascadedScannerList, value); }
-        }
+        public ObservableCollection<CascadedModel> OnlineCascadedScannerList { get; set; } = new ObservableCollection<CascadedModel>();
 
-        public ObservableCollection<OfflineCascadedModel> OfflineCascadedScannerList
-        {
-            get { return _OfflineCascadedScannerList; }
-            set { SetField(ref _OfflineCascadedScannerList, value); }
-        }
+        public ObservableCollection<OfflineCascadedModel> OfflineCascadedScannerList { get; set; } = new ObservableCollection<OfflineCascadedModel>();
 
         /// <summary>Text such as "[5 filtered scanner(s) shown]", or "".</summary>
         public string FilteredCountMessage
@@ -111,11 +85,7 @@ namespace NGSolutionGlobals
             set { SetField(ref _HotSwap, value); }
         }
 
-        public GlobalEnumerations.ScannerContext Context
-        {
-            get { return _Context; }
-            set { SetField(ref _Context, value); }
-        }
+        public GlobalEnumerations.ScannerContext Context { get; set; } = GlobalEnumerations.ScannerContext.FindMultipleScannersEx;
 
         #endregion
 
@@ -133,8 +103,7 @@ namespace NGSolutionGlobals
                 ScannerEx row = FindRow(OnlineScannerList, scanner.SerialNumber, scanner.Model);
                 if (row == null)
                 {
-                    row = new ScannerEx(scanner);
-                    row.Binder = this;
+                    row = new ScannerEx(scanner, this);
                     row.IsHotSwapped = HotSwap;
                     // Back online: it leaves the offline list.
                     ScannerEx offline;
@@ -238,14 +207,7 @@ namespace NGSolutionGlobals
         private void SetScale(ScannerEx row)
         {
             RSMScale scale = row.Scanner.Scale;
-            for (int i = OnlineScaleList.Count - 1; i >= 0; i--)
-            {
-                RSMScale old = OnlineScaleList[i];
-                if (old != scale && CascadedModel.IsScaleOf(old, row))
-                {
-                    OnlineScaleList.RemoveAt(i);
-                }
-            }
+            RemoveScales(row, scale);
             if (scale != null && !OnlineScaleList.Contains(scale))
             {
                 if (scale.ConfigurationName == "")
@@ -297,18 +259,24 @@ namespace NGSolutionGlobals
             return row.IsRebooting || (row.SetToDefaultCompletionDelay && row.ActionMessage.Contains("Resetting")) || row.IsChildSettoDefault;
         }
 
+        /// <summary>Removes from OnlineScaleList the scales of the row's scanner, except keep.</summary>
+        private void RemoveScales(ScannerEx row, RSMScale keep)
+        {
+            for (int i = OnlineScaleList.Count - 1; i >= 0; i--)
+            {
+                if (OnlineScaleList[i] != keep && CascadedModel.IsScaleOf(OnlineScaleList[i], row))
+                {
+                    OnlineScaleList.RemoveAt(i);
+                }
+            }
+        }
+
         private void MoveOffline(ScannerEx row)
         {
             row.StopTimers();
             row.IsLost = false;
             OnlineScannerList.Remove(row);
-            for (int i = OnlineScaleList.Count - 1; i >= 0; i--)
-            {
-                if (CascadedModel.IsScaleOf(OnlineScaleList[i], row))
-                {
-                    OnlineScaleList.RemoveAt(i);
-                }
-            }
+            RemoveScales(row, null);
             row.TimeStamp = DateTime.Now;
             // The online filter does not apply to the offline list.
             row.RowVisibility = Visibility.Visible;
@@ -378,7 +346,7 @@ namespace NGSolutionGlobals
 
         private void OnDispatcher(Action action)
         {
-            if (_Dispatcher == null || _Dispatcher.CheckAccess())
+            if (_Dispatcher.CheckAccess())
             {
                 action();
             }

@@ -81,8 +81,6 @@ namespace NGSolutionGlobals
         /// </summary>
         public enum MessageActionType
         {
-            /// <summary>The dialog was closed without a choice.</summary>
-            None = 0,
             Yes = 1,
             No = 2,
             CANCEL = 3,
@@ -143,7 +141,6 @@ namespace NGSolutionGlobals
         public enum ScannerCommunicationMode
         {
             USB = 0,
-            Serial = 1,
             Bluetooth = 2,
             Unknown = 3
         }

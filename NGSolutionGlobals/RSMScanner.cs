@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using NGSolutionGlobals;
 
 namespace NGScannerCommunication
@@ -8,23 +7,16 @@ namespace NGScannerCommunication
     /// <summary>
     /// A scanner as the communication layer reports it. Serial number and model identify it.
     /// </summary>
-    public class RSMScanner : INotifyPropertyChanged
+    public class RSMScanner
     {
-        private string _SerialNumber = "";
-        private string _Model = "";
-        private string _Firmware = "";
-        private string _ConfigName = "";
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
         /// <summary>
         /// Creates a scanner with the given identity. The third argument is the scale attached to
         /// the scanner (an RSMScale) or null.
         /// </summary>
         public RSMScanner(string serialNumber, string model, object scale)
         {
-            _SerialNumber = serialNumber ?? "";
-            _Model = model ?? "";
+            SerialNumber = serialNumber ?? "";
+            Model = model ?? "";
             Scale = scale as RSMScale;
             if (Scale != null)
             {
@@ -32,35 +24,11 @@ namespace NGScannerCommunication
             }
         }
 
-        public string SerialNumber
-        {
-            get { return _SerialNumber; }
-            set
-            {
-                _SerialNumber = value ?? "";
-                OnPropertyChanged("SerialNumber");
-            }
-        }
+        public string SerialNumber { get; set; }
 
-        public string Model
-        {
-            get { return _Model; }
-            set
-            {
-                _Model = value ?? "";
-                OnPropertyChanged("Model");
-            }
-        }
+        public string Model { get; set; }
 
-        public string Firmware
-        {
-            get { return _Firmware; }
-            set
-            {
-                _Firmware = value ?? "";
-                OnPropertyChanged("Firmware");
-            }
-        }
+        public string Firmware { get; set; } = "";
 
         /// <summary>Firmware of the paired (cradle) side; "" when there is none.</summary>
         public string SecondaryFirmware { get; set; } = "";
@@ -77,12 +45,8 @@ namespace NGScannerCommunication
 
         public bool IsRSM2 { get; set; }
 
-        /// <summary>Name of the configuration loaded in the scanner; never null.</summary>
-        public string ConfigName
-        {
-            get { return _ConfigName; }
-            set { _ConfigName = value ?? ""; }
-        }
+        /// <summary>Name of the configuration loaded in the scanner.</summary>
+        public string ConfigName { get; set; } = "";
 
         public DateTime DateOfManufactureEx { get; set; }
 
@@ -117,7 +81,6 @@ namespace NGScannerCommunication
         public RSMScanner Clone()
         {
             RSMScanner copy = (RSMScanner)MemberwiseClone();
-            copy.PropertyChanged = null;
             copy.ConfigOptions = new Dictionary<string, ConfigOption>(ConfigOptions);
             if (Scale != null)
             {
@@ -125,15 +88,6 @@ namespace NGScannerCommunication
                 copy.Scale.ParentScanner = copy;
             }
             return copy;
-        }
-
-        private void OnPropertyChanged(string name)
-        {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(name));
-            }
         }
     }
 

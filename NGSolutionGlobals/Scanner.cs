@@ -8,8 +8,6 @@ namespace NGSolutionGlobals
     /// </summary>
     public class Scanner
     {
-        public string Name { get; set; } = "";
-
         /// <summary>Models the configuration is for (compared case-insensitively).</summary>
         public List<string> SupportedModels { get; set; } = new List<string>();
 

@@ -20,6 +20,8 @@ namespace NGSolutionGlobals
         private const int SetToDefaultDelay = 60000;
         // How long a rebooting scanner may stay lost before ScanerRebootTimeout is raised.
         private const int RebootWait = 120000;
+        // How long the busy highlight of a row stays before it fades.
+        private const int FadeDelay = 3000;
 
         private static int _LastDelayCode = 0;
 
@@ -27,32 +29,19 @@ namespace NGSolutionGlobals
         private readonly OneShotTimer _FirmwareTimer = new OneShotTimer();
         private readonly OneShotTimer _DelayTimer = new OneShotTimer();
         private readonly OneShotTimer _RebootTimer = new OneShotTimer();
+        private readonly OneShotTimer _FadeTimer = new OneShotTimer();
+        private readonly FindMultipleScannerData _Binder;
 
         private RSMScanner _Scanner;
-        private string _Family = "";
         private string _ActionMessage = "Available";
         private int _ActionCompletePercentage = 0;
-        private string _ConfigurationName = "";
-        private bool _ConfigureAfterUpdate = false;
-        private string _CurrentActivity = "";
-        private int _DelayTimerHasCode = 0;
-        private string _FirmwareConfigurationUri = "";
-        private bool _IsChildSettoDefault = false;
-        private bool _IsHotSwapped = false;
         private bool _IsRebooting = false;
-        private bool _IsSelected = false;
-        private bool _IsTemporarilyUnavailable = false;
-        private string _NewActivity = "";
-        private Visibility _RowVisibility = Visibility.Visible;
         private string _RSMErrorMessage = null;
         private bool _SetToDefaultCompletionDelay = false;
         private Visibility _ShowActionCancel = Visibility.Collapsed;
-        private Visibility _ShowActionCompleteIndicator = Visibility.Collapsed;
         private Visibility _ShowActionError = Visibility.Collapsed;
-        private Visibility _ShowActionInfoPanel = Visibility.Collapsed;
         private Visibility _ShowActionProgress = Visibility.Collapsed;
         private Visibility _ShowBusyIndicator = Visibility.Collapsed;
-        private bool _IsFading = false;
         private DateTime _TimeStamp;
         private object _UserState = null;
 
@@ -62,10 +51,11 @@ namespace NGSolutionGlobals
         /// Creates the row of a scanner: "Available", no activity yet (CurrentActivity ""),
         /// time stamp now.
         /// </summary>
-        public ScannerEx(RSMScanner scanner)
+        public ScannerEx(RSMScanner scanner, FindMultipleScannerData binder)
         {
             _Scanner = scanner;
-            _ConfigurationName = scanner.ConfigName;
+            _Binder = binder;
+            ConfigurationName = scanner.ConfigName;
             ConfigOptionsDictionary = scanner.ConfigOptions;
             _TimeStamp = DateTime.Now;
         }
@@ -80,86 +70,38 @@ namespace NGSolutionGlobals
             {
                 _Scanner = value;
                 OnPropertyChanged();
-                OnPropertyChanged("Model");
-                OnPropertyChanged("SerialNumber");
-                OnPropertyChanged("Firmware");
-                OnPropertyChanged("Family");
-                OnPropertyChanged("ParentScannerID");
             }
         }
 
         public string Model
         {
             get { return _Scanner.Model; }
-            set
-            {
-                _Scanner.Model = value;
-                OnPropertyChanged();
-            }
         }
 
         public string SerialNumber
         {
             get { return _Scanner.SerialNumber; }
-            set
-            {
-                _Scanner.SerialNumber = value;
-                OnPropertyChanged();
-            }
         }
 
         public string Firmware
         {
             get { return _Scanner.Firmware; }
-            set
-            {
-                _Scanner.Firmware = value;
-                OnPropertyChanged();
-            }
         }
 
-        /// <summary>
-        /// The scanner's family: the name of its plug-in, or its model when it has none (unless
-        /// set otherwise).
-        /// </summary>
+        /// <summary>The scanner's family: the name of its plug-in, or its model when it has none.</summary>
         public string Family
         {
-            get
-            {
-                if (_Family != "")
-                {
-                    return _Family;
-                }
-                if (_Scanner.PlugIn != null && !string.IsNullOrEmpty(_Scanner.PlugIn.Name))
-                {
-                    return _Scanner.PlugIn.Name;
-                }
-                if (_Scanner.LatestPlugIn != null && !string.IsNullOrEmpty(_Scanner.LatestPlugIn.Name))
-                {
-                    return _Scanner.LatestPlugIn.Name;
-                }
-                return _Scanner.Model;
-            }
-            set { SetField(ref _Family, value ?? ""); }
+            get { return _Scanner.PlugIn.Name != "" ? _Scanner.PlugIn.Name : _Scanner.Model; }
         }
 
         /// <summary>Id of the host scanner; 0 or less for a root scanner.</summary>
         public int ParentScannerID
         {
             get { return _Scanner.ParentScannerID; }
-            set
-            {
-                _Scanner.ParentScannerID = value;
-                OnPropertyChanged();
-            }
         }
 
         /// <summary>Row copy of the configuration name, kept in step with Scanner.ConfigName.</summary>
-        public string ConfigurationName
-        {
-            get { return _ConfigurationName; }
-            set { SetField(ref _ConfigurationName, value ?? ""); }
-        }
+        public string ConfigurationName { get; set; }
 
         /// <summary>
         /// Local time the row was discovered; for a row of the offline list, the time the scanner
@@ -183,7 +125,6 @@ namespace NGSolutionGlobals
             {
                 if (SetField(ref _ActionMessage, value ?? ""))
                 {
-                    OnPropertyChanged("IsBusy");
                     // The progress bar belongs to a running operation.
                     if (!IsBusy)
                     {
@@ -219,53 +160,25 @@ namespace NGSolutionGlobals
         }
 
         /// <summary>State of the row's activity ("" for a row just added).</summary>
-        public string CurrentActivity
-        {
-            get { return _CurrentActivity; }
-            set { SetField(ref _CurrentActivity, value ?? ""); }
-        }
+        public string CurrentActivity { get; set; } = "";
 
         /// <summary>The activity requested next.</summary>
-        public string NewActivity
-        {
-            get { return _NewActivity; }
-            set { SetField(ref _NewActivity, value ?? ""); }
-        }
+        public string NewActivity { get; set; } = "";
 
         /// <summary>Load FirmwareConfigurationUri once the scanner is back after its reboot.</summary>
-        public bool ConfigureAfterUpdate
-        {
-            get { return _ConfigureAfterUpdate; }
-            set { SetField(ref _ConfigureAfterUpdate, value); }
-        }
+        public bool ConfigureAfterUpdate { get; set; }
 
         /// <summary>Configuration file to load after a firmware update; "" for none.</summary>
-        public string FirmwareConfigurationUri
-        {
-            get { return _FirmwareConfigurationUri; }
-            set { SetField(ref _FirmwareConfigurationUri, value ?? ""); }
-        }
+        public string FirmwareConfigurationUri { get; set; } = "";
 
         /// <summary>Code of the running delay timer, passed back by ScanerDelayTimeout.</summary>
-        public int DelayTimerHasCode
-        {
-            get { return _DelayTimerHasCode; }
-            set { SetField(ref _DelayTimerHasCode, value); }
-        }
+        public int DelayTimerHasCode { get; set; }
 
         /// <summary>Held "Temporarily Unavailable" by its host's reset to defaults.</summary>
-        public bool IsChildSettoDefault
-        {
-            get { return _IsChildSettoDefault; }
-            set { SetField(ref _IsChildSettoDefault, value); }
-        }
+        public bool IsChildSettoDefault { get; set; }
 
         /// <summary>Connected while hot-swap mode was on; hot-swap actions act on these rows.</summary>
-        public bool IsHotSwapped
-        {
-            get { return _IsHotSwapped; }
-            set { SetField(ref _IsHotSwapped, value); }
-        }
+        public bool IsHotSwapped { get; set; }
 
         /// <summary>
         /// The scanner reboots after a firmware update. While true the row shows "Rebooting...".
@@ -287,28 +200,15 @@ namespace NGSolutionGlobals
                 {
                     _RebootTimer.Stop();
                 }
-                OnPropertyChanged("IsBusy");
             }
         }
 
-        public bool IsSelected
-        {
-            get { return _IsSelected; }
-            set { SetField(ref _IsSelected, value); }
-        }
+        public bool IsSelected { get; set; }
 
-        public bool IsTemporarilyUnavailable
-        {
-            get { return _IsTemporarilyUnavailable; }
-            set { SetField(ref _IsTemporarilyUnavailable, value); }
-        }
+        public bool IsTemporarilyUnavailable { get; set; }
 
         /// <summary>Visible when the row passes the filter, Collapsed otherwise.</summary>
-        public Visibility RowVisibility
-        {
-            get { return _RowVisibility; }
-            set { SetField(ref _RowVisibility, value); }
-        }
+        public Visibility RowVisibility { get; set; } = Visibility.Visible;
 
         /// <summary>Error detail of the row; null for none.</summary>
         public string RSMErrorMessage
@@ -351,7 +251,6 @@ namespace NGSolutionGlobals
             {
                 // Always stored: callers compare the very object they set.
                 _UserState = value;
-                OnPropertyChanged();
                 // A new operation on the row ends the wait of an earlier reset to defaults, so
                 // that wait's timeout does not act on the new operation.
                 SetToDefaultCompletionDelay = false;
@@ -368,11 +267,7 @@ namespace NGSolutionGlobals
             set { SetField(ref _ShowActionCancel, value); }
         }
 
-        public Visibility ShowActionCompleteIndicator
-        {
-            get { return _ShowActionCompleteIndicator; }
-            set { SetField(ref _ShowActionCompleteIndicator, value); }
-        }
+        public Visibility ShowActionCompleteIndicator { get; set; } = Visibility.Collapsed;
 
         public Visibility ShowActionError
         {
@@ -380,11 +275,7 @@ namespace NGSolutionGlobals
             set { SetField(ref _ShowActionError, value); }
         }
 
-        public Visibility ShowActionInfoPanel
-        {
-            get { return _ShowActionInfoPanel; }
-            set { SetField(ref _ShowActionInfoPanel, value); }
-        }
+        public Visibility ShowActionInfoPanel { get; set; } = Visibility.Collapsed;
 
         public Visibility ShowActionProgress
         {
@@ -399,21 +290,14 @@ namespace NGSolutionGlobals
             private set { SetField(ref _ShowBusyIndicator, value); }
         }
 
-        /// <summary>True while the row's busy highlight fades (see ShowBusyHighlighter).</summary>
-        public bool IsFading
-        {
-            get { return _IsFading; }
-            private set { SetField(ref _IsFading, value); }
-        }
-
         /// <summary>
-        /// Flags a busy row on which a new action was asked: shows its busy indicator and starts
-        /// its fade.
+        /// Flags a busy row on which a new action was asked: shows its busy indicator, which
+        /// fades after a few seconds.
         /// </summary>
         public void ShowBusyHighlighter()
         {
             ShowBusyIndicator = Visibility.Visible;
-            IsFading = true;
+            _FadeTimer.Start(FadeDelay, StopBusyIndicator);
         }
 
         public void StopBusyIndicator()
@@ -421,17 +305,15 @@ namespace NGSolutionGlobals
             ShowBusyIndicator = Visibility.Collapsed;
         }
 
+        /// <summary>Stops the fade; the indicator stays as it is.</summary>
         public void StopFader()
         {
-            IsFading = false;
+            _FadeTimer.Stop();
         }
 
         #endregion
 
         #region Timers
-
-        /// <summary>The binder the row belongs to; it raises the timers' events.</summary>
-        internal FindMultipleScannerData Binder { get; set; }
 
         /// <summary>The scanner was lost but the row is kept until it comes back (or times out).</summary>
         internal bool IsLost { get; set; }
@@ -439,27 +321,13 @@ namespace NGSolutionGlobals
         /// <summary>Shortly after, the binder raises ScanerConfigureAsyncTimeout with this row.</summary>
         public void StartConfigureAsyncTimer()
         {
-            _ConfigureTimer.Start(AsyncStartDelay, () =>
-            {
-                FindMultipleScannerData binder = Binder;
-                if (binder != null)
-                {
-                    binder.RaiseConfigureAsyncTimeout(this);
-                }
-            });
+            _ConfigureTimer.Start(AsyncStartDelay, () => _Binder.RaiseConfigureAsyncTimeout(this));
         }
 
         /// <summary>Shortly after, the binder raises ScanerFirmwareUpdateAsyncTimeout with this row.</summary>
         public void StartFirmwareUpdateAsyncTimer()
         {
-            _FirmwareTimer.Start(AsyncStartDelay, () =>
-            {
-                FindMultipleScannerData binder = Binder;
-                if (binder != null)
-                {
-                    binder.RaiseFirmwareUpdateAsyncTimeout(this);
-                }
-            });
+            _FirmwareTimer.Start(AsyncStartDelay, () => _Binder.RaiseFirmwareUpdateAsyncTimeout(this));
         }
 
         /// <summary>Starts the wait for a rebooting scanner that was lost, unless it runs already.</summary>
@@ -477,6 +345,7 @@ namespace NGSolutionGlobals
             _FirmwareTimer.Stop();
             _DelayTimer.Stop();
             _RebootTimer.Stop();
+            _FadeTimer.Stop();
         }
 
         private void DelayTimerElapsed(int code)
@@ -484,11 +353,7 @@ namespace NGSolutionGlobals
             // The delay is over; the flag drops without restarting anything.
             if (SetField(ref _SetToDefaultCompletionDelay, false, "SetToDefaultCompletionDelay"))
             {
-                FindMultipleScannerData binder = Binder;
-                if (binder != null)
-                {
-                    binder.RaiseDelayTimeout(this, code);
-                }
+                _Binder.RaiseDelayTimeout(this, code);
             }
         }
 
@@ -497,11 +362,7 @@ namespace NGSolutionGlobals
             // The scanner did not come back in time.
             IsRebooting = false;
             ActionMessage = "Disconnected";
-            FindMultipleScannerData binder = Binder;
-            if (binder != null)
-            {
-                binder.RaiseRebootTimeout(this);
-            }
+            _Binder.RaiseRebootTimeout(this);
         }
 
         /// <summary>

@@ -19,7 +19,7 @@
 //   firmware         firmware version it runs (default "").
 //   secondaryFirmware firmware of the paired side of a Bluetooth cradle (default "").
 //   config           name of the configuration loaded in it (default "").
-//   type             GlobalEnumerations.ScannerCommunicationMode name: USB, Serial, Bluetooth or
+//   type             GlobalEnumerations.ScannerCommunicationMode name: USB, Bluetooth or
 //                    Unknown (an auxiliary port, not listed by the tab) (default USB).
 //   bluetooth        eBluetoothState name: Disabled (not a Bluetooth scanner), Lost, Paired or
 //                    Enabled (default Disabled).
@@ -129,10 +129,6 @@ namespace NGScannerCommunication
             {
                 List<SimulatedScanner> read;
                 RSMStatus status = ReadScannersFile(out read);
-                if (status == RSMStatus.STATUS_FILENOTFOUND)
-                {
-                    read = new List<SimulatedScanner>();
-                }
                 if (read != null)
                 {
                     // Discovery reports what is attached now; the differences are not hot-plug events.
@@ -170,12 +166,8 @@ namespace NGScannerCommunication
             try
             {
                 List<SimulatedScanner> read;
-                RSMStatus status = ReadScannersFile(out read);
-                if (status == RSMStatus.STATUS_FILENOTFOUND)
-                {
-                    read = new List<SimulatedScanner>();
-                }
-                else if (status != RSMStatus.STATUS_SUCCESS)
+                ReadScannersFile(out read);
+                if (read == null)
                 {
                     return;
                 }
@@ -255,7 +247,8 @@ namespace NGScannerCommunication
 
         /// <summary>
         /// Reads the scanners file, trying again while it is held by another program or half
-        /// written. STATUS_FILENOTFOUND when it is missing, STATUS_BAD_PARM when it cannot be read.
+        /// written. STATUS_FILENOTFOUND, with an empty list, when it is missing; STATUS_BAD_PARM,
+        /// with no list, when it cannot be read.
         /// </summary>
         private RSMStatus ReadScannersFile(out List<SimulatedScanner> scanners)
         {
@@ -264,6 +257,8 @@ namespace NGScannerCommunication
             {
                 if (!File.Exists(_ScannersFile))
                 {
+                    // No file: no scanner is attached.
+                    scanners = new List<SimulatedScanner>();
                     return RSMStatus.STATUS_FILENOTFOUND;
                 }
                 try

@@ -1,8 +1,0 @@
-using System.Windows;
-
-namespace NGDiscoveredScannerListExample
-{
-    public partial class App : Application
-    {
-    }
-}
