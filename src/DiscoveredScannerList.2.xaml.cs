@@ -325,22 +325,14 @@ namespace NGDiscoveredScannerListContent
                             // in the loop stay started, and the refresh at the end is skipped.
                             if (FindScannerDataBINDER.OnlineScannerList[i].ParentScannerID <= 0 && (ApplicationManager.GetManager().IsSelectedInDataView(FindScannerDataBINDER.OnlineScannerList[i]) || ApplicationManager.GetManager().IsSelectedInStatsView(FindScannerDataBINDER.OnlineScannerList[i])))
                             {
-                                MessageDialog winMsg = new MessageDialog();
-                                winMsg.SetMessageDialogType(GlobalEnumerations.MessageDialogType.DATAUPLOAD, FindScannerDataBINDER.OnlineScannerList[i]);
-                                winMsg.Owner = ApplicationManager.GetManager().MainWindowObject as Window;
-                                winMsg.ShowDialog();
-                                winMsg = null;
+                                ShowMessageDialog(GlobalEnumerations.MessageDialogType.DATAUPLOAD, FindScannerDataBINDER.OnlineScannerList[i]);
                                 return;
                             }
                             // A child scanner, one with a parent ID above zero, is checked through
                             // its root scanner, since its data views belong to the root.
                             if (FindScannerDataBINDER.OnlineScannerList[i].ParentScannerID > 0 && (ApplicationManager.GetManager().IsSelectedInDataView(GetRootScanner(FindScannerDataBINDER.OnlineScannerList[i])) || ApplicationManager.GetManager().IsSelectedInStatsView(GetRootScanner(FindScannerDataBINDER.OnlineScannerList[i]))))
                             {
-                                MessageDialog winMsg = new MessageDialog();
-                                winMsg.SetMessageDialogType(GlobalEnumerations.MessageDialogType.DATAUPLOAD, FindScannerDataBINDER.OnlineScannerList[i]);
-                                winMsg.Owner = ApplicationManager.GetManager().MainWindowObject as Window;
-                                winMsg.ShowDialog();
-                                winMsg = null;
+                                ShowMessageDialog(GlobalEnumerations.MessageDialogType.DATAUPLOAD, FindScannerDataBINDER.OnlineScannerList[i]);
                                 return;
                             }
 
@@ -401,16 +393,13 @@ namespace NGDiscoveredScannerListContent
                                     //data upload warning
                                     else if (((Scanner)FindScannerDataBINDER.OnlineScannerList[i]).ConfigOptionsDictionary != null && ((Scanner)FindScannerDataBINDER.OnlineScannerList[i]).ConfigOptionsDictionary.ContainsKey("100400") && ((Scanner)FindScannerDataBINDER.OnlineScannerList[i]).ConfigOptionsDictionary["100400"].CurrentValue.Value == "1")
                                     {
-                                        MessageDialog winMsg = new MessageDialog();
-                                        winMsg.SetMessageDialogType(GlobalEnumerations.MessageDialogType.DOWNLOADMODEWARNING, FindScannerDataBINDER.OnlineScannerList[i] );
-                                        winMsg.Owner = ApplicationManager.GetManager().MainWindowObject as Window;
-                                        winMsg.ShowDialog();
+                                        GlobalEnumerations.MessageActionType actionType = ShowMessageDialog(GlobalEnumerations.MessageDialogType.DOWNLOADMODEWARNING, FindScannerDataBINDER.OnlineScannerList[i] );
                                        
-                                        if (winMsg.ActionType == GlobalEnumerations.MessageActionType.NOCHONLY)
+                                        if (actionType == GlobalEnumerations.MessageActionType.NOCHONLY)
                                         {                                   
                                             ((Scanner)FindScannerDataBINDER.OnlineScannerList[i]).ConfigOptionsDictionary["100400"].CurrentValue.Value = "0";
                                         }
-                                        if (winMsg.ActionType != GlobalEnumerations.MessageActionType.CANCEL)
+                                        if (actionType != GlobalEnumerations.MessageActionType.CANCEL)
                                         {
                                             FindScannerDataBINDER.OnlineScannerList[i].ActionMessage = "Uploading config: ";
                                             FindScannerDataBINDER.OnlineScannerList[i].ShowActionProgress = Visibility.Visible;
@@ -428,7 +417,6 @@ namespace NGDiscoveredScannerListContent
                                             // which lets the status change show first.
                                             FindScannerDataBINDER.OnlineScannerList[i].StartConfigureAsyncTimer();
                                         }
-                                        winMsg = null;
                                     }
                                     else
                                     {

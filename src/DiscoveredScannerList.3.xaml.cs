@@ -40,11 +40,7 @@ namespace NGDiscoveredScannerListContent
                         && ((ApplicationManager.GetManager().IsSelectedInDataView(FindScannerDataBINDER.OnlineScannerList[i]) == true)
                         || (ApplicationManager.GetManager().IsSelectedInStatsView(FindScannerDataBINDER.OnlineScannerList[i]) == true)))
                     {
-                        MessageDialog messageDialog = new MessageDialog();
-                        messageDialog.SetMessageDialogType(GlobalEnumerations.MessageDialogType.EditingConfigurationLoadInvalid, FindScannerDataBINDER.OnlineScannerList[i]);
-                        messageDialog.Owner = ApplicationManager.GetManager().MainWindowObject as Window;
-                        messageDialog.ShowDialog();
-                        messageDialog = null;
+                        ShowMessageDialog(GlobalEnumerations.MessageDialogType.EditingConfigurationLoadInvalid, FindScannerDataBINDER.OnlineScannerList[i]);
                         return;
                     }
                     // A child scanner is judged by the selection state of its root, found through
@@ -53,11 +49,7 @@ namespace NGDiscoveredScannerListContent
                         && ((ApplicationManager.GetManager().IsSelectedInDataView(GetRootScanner(FindScannerDataBINDER.OnlineScannerList[i])) == true)
                         || (ApplicationManager.GetManager().IsSelectedInStatsView(GetRootScanner(FindScannerDataBINDER.OnlineScannerList[i])) == true)))
                     {
-                        MessageDialog messageDialog = new MessageDialog();
-                        messageDialog.SetMessageDialogType(GlobalEnumerations.MessageDialogType.EditingConfigurationLoadInvalid, FindScannerDataBINDER.OnlineScannerList[i]);
-                        messageDialog.Owner = ApplicationManager.GetManager().MainWindowObject as Window;
-                        messageDialog.ShowDialog();
-                        messageDialog = null;
+                        ShowMessageDialog(GlobalEnumerations.MessageDialogType.EditingConfigurationLoadInvalid, FindScannerDataBINDER.OnlineScannerList[i]);
                         return;
                     }
                     // Only a visible row is acted on. A filtered-out row with the same serial
@@ -72,7 +64,8 @@ namespace NGDiscoveredScannerListContent
                         {
                             FindScannerDataBINDER.OnlineScannerList[i].SetToDefaultCompletionDelay = false;
                         }
-                        _ScannerAction = GlobalEnumerations.FindScannerMode.LoadFromScanner;
+                        if (_ScannerAction != GlobalEnumerations.FindScannerMode.Update)
+                            _ScannerAction = GlobalEnumerations.FindScannerMode.LoadFromScanner;
                         // An empty FirmwareConfigurationUri and a failed LoadDOM both end in the
                         // same plugin-not-found error. Both return right away without reaching the
                         // refresh at the end of the method, so the row change is not pushed to the

@@ -78,6 +78,25 @@ namespace NGDiscoveredScannerListContent
             dialog = null;
         }
 
+        /// <summary>
+        /// Shows a message dialog for a row over the main window and returns the button clicked.
+        /// The dialog is created on the UI thread, since the hot-swap follow-ups reach it from the
+        /// discovery thread; called from the UI thread, Invoke runs it at once.
+        /// </summary>
+        private GlobalEnumerations.MessageActionType ShowMessageDialog(GlobalEnumerations.MessageDialogType type, ScannerEx scanner)
+        {
+            GlobalEnumerations.MessageActionType actionType = GlobalEnumerations.MessageActionType.CANCEL;
+            this.Dispatcher.Invoke(DispatcherPriority.Send, (Action)(() =>
+            {
+                MessageDialog dialog = new MessageDialog();
+                dialog.SetMessageDialogType(type, scanner);
+                dialog.Owner = ApplicationManager.GetManager().MainWindowObject as Window;
+                dialog.ShowDialog();
+                actionType = dialog.ActionType;
+            }));
+            return actionType;
+        }
+
         private void ucFindScannerMultiButtonBar_UpdateFirmware()
         {
             // Serialised on its own lock object, not dataObj, so it can be called from
@@ -98,11 +117,7 @@ namespace NGDiscoveredScannerListContent
                         {
                             if (ApplicationManager.GetManager().IsSelectedInDataView(FindScannerDataBINDER.OnlineScannerList[index]) || ApplicationManager.GetManager().IsSelectedInStatsView(FindScannerDataBINDER.OnlineScannerList[index]))
                             {
-                                MessageDialog dialog = new MessageDialog();
-                                dialog.SetMessageDialogType(GlobalEnumerations.MessageDialogType.ConfigurationDialogOpen, FindScannerDataBINDER.OnlineScannerList[index]);
-                                dialog.Owner = ApplicationManager.GetManager().MainWindowObject as Window;
-                                dialog.ShowDialog();
-                                dialog = null;
+                                ShowMessageDialog(GlobalEnumerations.MessageDialogType.ConfigurationDialogOpen, FindScannerDataBINDER.OnlineScannerList[index]);
                                 return;
                             }
                         }
@@ -112,11 +127,7 @@ namespace NGDiscoveredScannerListContent
                         {
                             if (ApplicationManager.GetManager().IsSelectedInDataView(GetRootScanner(FindScannerDataBINDER.OnlineScannerList[index])) || ApplicationManager.GetManager().IsSelectedInStatsView(GetRootScanner(FindScannerDataBINDER.OnlineScannerList[index])))
                             {                               
-                                MessageDialog dialog = new MessageDialog();
-                                dialog.SetMessageDialogType(GlobalEnumerations.MessageDialogType.ConfigurationDialogOpen, FindScannerDataBINDER.OnlineScannerList[index]);
-                                dialog.Owner = ApplicationManager.GetManager().MainWindowObject as Window;
-                                dialog.ShowDialog();
-                                dialog = null;
+                                ShowMessageDialog(GlobalEnumerations.MessageDialogType.ConfigurationDialogOpen, FindScannerDataBINDER.OnlineScannerList[index]);
                                 return;                                
                             }
                         }
@@ -298,7 +309,7 @@ namespace NGDiscoveredScannerListContent
 
                                     //Update cascaded list in view
                                     FindScannerDataBINDER.OnlineCascadedScannerList = CascadedModel.CreateCascadedModel(FindScannerDataBINDER.OnlineScannerList, FindScannerDataBINDER.OnlineScaleList);
-                                    ucOnlineList.treeView1.ItemsSource = FindScannerDataBINDER.OnlineCascadedScannerList;
+                                    this.Dispatcher.Invoke(DispatcherPriority.Send, (Action)(() => { ucOnlineList.treeView1.ItemsSource = FindScannerDataBINDER.OnlineCascadedScannerList; }));
                                 }
                                 else
                                 {
