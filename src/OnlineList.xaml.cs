@@ -692,6 +692,19 @@ namespace NGDiscoveredScannerListContent
             obj.SetValue(IsSelectedProperty, value);
         }
 
+        /// <summary>
+        /// Rebuilding the tree creates new containers, which start unselected: a row that is
+        /// still in SelectedItems gets its flag back when its container is loaded.
+        /// </summary>
+        private void TreeViewItem_Loaded(object sender, RoutedEventArgs e)
+        {
+            CascadedModel model = ((TreeViewItem)sender).DataContext as CascadedModel;
+            if (model != null && model.Item is ScannerEx && SelectedItems.Contains((ScannerEx)model.Item))
+            {
+                SetIsSelected((TreeViewItem)sender, true);
+            }
+        }
+
         private static void RealSelectedChanged(DependencyObject sender,
             DependencyPropertyChangedEventArgs args)
         {
