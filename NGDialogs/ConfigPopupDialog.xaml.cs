@@ -64,22 +64,16 @@ namespace NGDialogs
         {
             ScannerPlugInVersion version = lvVersions.SelectedItem as ScannerPlugInVersion;
             btnOK.IsEnabled = version != null;
-            // The configuration can be loaded only when the version comes with one.
-            bool hasConfiguration = version != null && !string.IsNullOrEmpty(version.ConfigurationFile);
-            cbLoadConfiguration.IsEnabled = hasConfiguration;
-            cbLoadConfiguration.IsChecked = hasConfiguration;
         }
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
             ScannerPlugInVersion version = lvVersions.SelectedItem as ScannerPlugInVersion;
-            bool loadConfiguration = cbLoadConfiguration.IsChecked == true;
             FirmwareUpdateItem item = new FirmwareUpdateItem();
             item.FirmwareFileUri = version.FirmwareFile;
-            item.ConfigurationFileUri = loadConfiguration ? version.ConfigurationFile : "";
+            item.ConfigurationFileUri = version.ConfigurationFile;
             item.PlugInVersionObject = version;
-            // Corrupted tells the tab not to load a configuration after the update.
-            item.ConfigurationType = loadConfiguration ? version.ConfigurationType : GlobalEnumerations.ConfigurationTypes.Corrupted;
+            item.ConfigurationType = version.ConfigurationType;
             ReturnDataObject = item;
             DialogResult = true;
         }
@@ -160,13 +154,17 @@ namespace NGDialogs
             ReportConfigData data = _ReportData;
             bool activity = _ReportType == GlobalEnumerations.LoadDialogType.REPORT_PRINT_ACTIVITY;
             Paragraph summary = new Paragraph();
-            summary.Inlines.Add(new Run("Session: " + data.SessionStartDate.ToString(DateFormat) + " to " + data.SessionEndDate.ToString(DateFormat)));
-            summary.Inlines.Add(new LineBreak());
-            summary.Inlines.Add(new Run("Scanners: " + data.ScannerTotal + "    Updates succeeded: " + data.UpdateSuccessTotal + "    Updates failed: " + data.UpdateFailTotal));
-            if (!string.IsNullOrEmpty(data.Errors))
+            // Only the figures the tab fills for the report: the session, the updates succeeded and
+            // the error count for the activity report; the number of scanners for an inventory.
+            if (activity)
             {
+                summary.Inlines.Add(new Run("Session: " + data.SessionStartDate.ToString(DateFormat) + " to " + data.SessionEndDate.ToString(DateFormat)));
                 summary.Inlines.Add(new LineBreak());
-                summary.Inlines.Add(new Run("Errors: " + data.Errors));
+                summary.Inlines.Add(new Run("Updates succeeded: " + data.UpdateSuccessTotal + "    Errors: " + data.Errors));
+            }
+            else
+            {
+                summary.Inlines.Add(new Run("Scanners: " + data.ScannerTotal));
             }
             summary.Inlines.Add(new LineBreak());
             summary.Inlines.Add(new Run("Filter: " + (string.IsNullOrEmpty(data.Filter) ? "none" : data.Filter)));

@@ -26,7 +26,7 @@ namespace NGSolutionGlobals
             Custom = 0,
             /// <summary>The scanner is reset to its defaults instead of uploading a file.</summary>
             Default = 1,
-            /// <summary>The configuration is not loaded after the update.</summary>
+            /// <summary>The catalogue marks the version's configuration corrupt: it is not loaded after the update.</summary>
             Corrupted = 2
         }
 
