@@ -34,6 +34,9 @@
 // options, indicator state) when the file is read again; its other attributes are taken from the
 // file. A missing file means no scanner is attached.
 //
+// Indicators.log, beside the scanners file: each indicator state a scanner is told (flash, beep,
+// stop, ...) is appended to it as one line "time model serial state", in place of its LEDs and beeper.
+//
 // Firmware file: plain text; the first line is the firmware version it installs, the rest is the
 // image (progress is reported over its bytes). Configuration file:
 //   <configuration name="Retail default">
@@ -129,10 +132,13 @@ namespace NGScannerCommunication
             {
                 List<SimulatedScanner> read;
                 RSMStatus status = ReadScannersFile(out read);
+                List<RSMScanner> found = new List<RSMScanner>();
+                List<RSMScanner> lost = new List<RSMScanner>();
                 if (read != null)
                 {
-                    // Discovery reports what is attached now; the differences are not hot-plug events.
-                    Merge(read, new List<RSMScanner>(), new List<RSMScanner>());
+                    // Scanners connected or disconnected since the last read are reported after
+                    // the discovery, as the watcher would have reported them.
+                    Merge(read, found, lost);
                 }
                 if (status == RSMStatus.STATUS_SUCCESS)
                 {
@@ -143,6 +149,7 @@ namespace NGScannerCommunication
                     }
                 }
                 RaiseCompleted(GetLocalScannersCompleted, status, state);
+                RaiseHotPlug(found, lost);
             });
         }
 
@@ -174,18 +181,24 @@ namespace NGScannerCommunication
                 List<RSMScanner> found = new List<RSMScanner>();
                 List<RSMScanner> lost = new List<RSMScanner>();
                 Merge(read, found, lost);
-                if (lost.Count > 0)
-                {
-                    RaiseDiscovery(ScannersLost, lost.ToArray());
-                }
-                if (found.Count > 0)
-                {
-                    RaiseDiscovery(ScannersFound, found.ToArray());
-                }
+                RaiseHotPlug(found, lost);
             }
             finally
             {
                 Interlocked.Exchange(ref _Reading, 0);
+            }
+        }
+
+        /// <summary>Raises ScannersLost for the scanners lost, then ScannersFound for those found.</summary>
+        private void RaiseHotPlug(List<RSMScanner> found, List<RSMScanner> lost)
+        {
+            if (lost.Count > 0)
+            {
+                RaiseDiscovery(ScannersLost, lost.ToArray());
+            }
+            if (found.Count > 0)
+            {
+                RaiseDiscovery(ScannersFound, found.ToArray());
             }
         }
 
@@ -587,7 +600,10 @@ namespace NGScannerCommunication
             }
         }
 
-        /// <summary>Puts the attached scanner's indicator into the given state.</summary>
+        /// <summary>
+        /// Puts the attached scanner's indicator into the given state and appends that to
+        /// Indicators.log beside the scanners file.
+        /// </summary>
         public void SetIndicatorState(RSMScanner scanner, GlobalEnumerations.RSMScannerStates state)
         {
             lock (_Lock)
@@ -596,6 +612,16 @@ namespace NGScannerCommunication
                 if (target != null)
                 {
                     target.IndicatorState = state;
+                    try
+                    {
+                        File.AppendAllText(Path.Combine(Path.GetDirectoryName(_ScannersFile), "Indicators.log"),
+                            string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd HH:mm:ss.fff} {1} {2} {3}{4}",
+                                DateTime.Now, target.Model, target.SerialNumber, state, Environment.NewLine));
+                    }
+                    catch (Exception)
+                    {
+                        // A log that cannot be written leaves the scanner as it is.
+                    }
                 }
             }
         }
