@@ -67,9 +67,8 @@ namespace NGDiscoveredScannerListContent
                         if (_ScannerAction != GlobalEnumerations.FindScannerMode.Update)
                             _ScannerAction = GlobalEnumerations.FindScannerMode.LoadFromScanner;
                         // An empty FirmwareConfigurationUri and a failed LoadDOM both end in the
-                        // same plugin-not-found error. Both return right away without reaching the
-                        // refresh at the end of the method, so the row change is not pushed to the
-                        // list here.
+                        // same plugin-not-found error; both break, so the refresh at the end of the
+                        // method still runs.
                         if (FindScannerDataBINDER.OnlineScannerList[i].FirmwareConfigurationUri != "")
                         {
                             if (LoadDOM(FindScannerDataBINDER.OnlineScannerList[i].FirmwareConfigurationUri) == false)
@@ -83,7 +82,7 @@ namespace NGDiscoveredScannerListContent
                                 FindScannerDataBINDER.OnlineScannerList[i].NewActivity = "Error";
                                 refresh = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[i], FindScannerDataBINDER.OnlineScannerList[i].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[i].NewActivity);
                                 FindScannerDataBINDER.OnlineScannerList[i].ConfigureAfterUpdate = false;
-                                return;
+                                break;
                             }
                         }
                         else
@@ -97,11 +96,10 @@ namespace NGDiscoveredScannerListContent
                             FindScannerDataBINDER.OnlineScannerList[i].NewActivity = "Error";
                             refresh = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[i], FindScannerDataBINDER.OnlineScannerList[i].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[i].NewActivity);
                             FindScannerDataBINDER.OnlineScannerList[i].ConfigureAfterUpdate = false;
-                            return;
+                            break;
                         }
                         // A null _ScannerObject counts as incompatible, the same as an Invalid
-                        // compatibility result. This branch uses break rather than return, so the
-                        // refresh at the end still runs.
+                        // compatibility result.
                         if ((_ScannerObject == null) || (ApplicationManager.GetManager().RSMScannerCompatibility(FindScannerDataBINDER.OnlineScannerList[i].Scanner, _ScannerObject) == GlobalEnumerations.ConfigurationCompatibilities.Invalid))
                         {
                             ApplicationManager.GetManager().SetRSMScannerStateAsync(FindScannerDataBINDER.OnlineScannerList[i].Scanner, GlobalEnumerations.RSMScannerStates.ErrorState, 500);

@@ -716,6 +716,7 @@ namespace NGDiscoveredScannerListContent
                                         // their flags from before the reset.
                                         if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannnerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
                                         {
+                                            FindScannerDataBINDER.OnlineScannerList[i].IsTemporarilyUnavailable = true;
                                             FindScannerDataBINDER.OnlineScannerList[i].ActionMessage = "Temporarily Unavailable";
 
                                             FindScannerDataBINDER.OnlineScannerList[i].ShowActionError = Visibility.Hidden;

@@ -80,8 +80,8 @@ namespace NGDiscoveredScannerListContent
 
         /// <summary>
         /// Shows a message dialog for a row over the main window and returns the button clicked.
-        /// The dialog is created on the UI thread, since the hot-swap follow-ups reach it from the
-        /// discovery thread; called from the UI thread, Invoke runs it at once.
+        /// The dialog is created on the UI thread, since the hot-swap follow-ups and the menu's
+        /// passes reach it from worker threads; called from the UI thread, Invoke runs it at once.
         /// </summary>
         private GlobalEnumerations.MessageActionType ShowMessageDialog(GlobalEnumerations.MessageDialogType type, ScannerEx scanner)
         {
@@ -99,10 +99,9 @@ namespace NGDiscoveredScannerListContent
 
         private void ucFindScannerMultiButtonBar_UpdateFirmware()
         {
-            // Serialised on its own lock object, not dataObj, so it can be called from
-            // ScannerFound while that method already holds dataObj without the two excluding each
-            // other.
-            lock (dataObj_UpdateFirmware)
+            // Serialised on dataObj, like the completion and progress handlers that change the same
+            // rows; ScannerFound, which already holds it, enters it again.
+            lock (dataObj)
             {
                 {
                     bool updated = false;
@@ -141,10 +140,6 @@ namespace NGDiscoveredScannerListContent
                                 //If scanner is compatible with plug-in file.
                                 if (IsScannerCompatibleWithPlugIn(FindScannerDataBINDER.OnlineScannerList[index].Scanner))
                                 {
-                                    // ConfigureAfterUpdate is cleared before it is read below, so
-                                    // the load-configuration branch never runs from here and every
-                                    // compatible idle scanner takes the firmware-update branch.
-                                    FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate = false;
                                     FindScannerDataBINDER.OnlineScannerList[index].IsHotSwapped = false;
                                     FindScannerDataBINDER.OnlineScannerList[index].IsSelected = false;
                                     if (FindScannerDataBINDER.OnlineScannerList[index].IsBusy)
@@ -153,8 +148,11 @@ namespace NGDiscoveredScannerListContent
                                     }
                                     else
                                     {
+                                        // An idle scanner waiting for its configuration after a
+                                        // firmware update gets that configuration, once.
                                         if (FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate)
                                         {
+                                            FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate = false;
                                             if (LoadDOM(FindScannerDataBINDER.OnlineScannerList[index].FirmwareConfigurationUri))
                                             {
                                                 ucFindScannerMultiButtonBar_LoadConfiguration(FindScannerDataBINDER.OnlineScannerList[index].SerialNumber, FindScannerDataBINDER.OnlineScannerList[index].Model);
@@ -336,6 +334,17 @@ namespace NGDiscoveredScannerListContent
                                             // that load can use the bundle's configuration file.
                                             FileName = FirmwareBundle.ConfigurationFileUri;
                                             ucFindScannerMultiButtonBar_LoadConfiguration(FindScannerDataBINDER.OnlineScannerList[index].SerialNumber, FindScannerDataBINDER.OnlineScannerList[index].Model);
+                                        }
+                                        else
+                                        {
+                                            FindScannerDataBINDER.OnlineScannerList[index].ActionMessage = "Upload error: ";
+                                            FindScannerDataBINDER.OnlineScannerList[index].ShowActionError = Visibility.Visible;
+                                            FindScannerDataBINDER.OnlineScannerList[index].RSMErrorMessage = GetErrorMessage("tbkPluginNotFoundError");
+                                            FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate = false;
+                                            ErrorCount++;
+                                            RecordActivity("Upload error", FindScannerDataBINDER.OnlineScannerList[index].Scanner.Clone());
+                                            FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Error";
+                                            updated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
                                         }
                                     }
                                     else

@@ -77,7 +77,7 @@ namespace NGDiscoveredScannerListContent
                                 // including scanners already collected. Setting the list to null
                                 // skips everything below except the tree rebuild.
                                 listScanners = null;
-                                return;
+                                break;
                             }
                         }
                         listScanners.Add(FindScannerDataBINDER.OnlineScannerList[i].Scanner);
@@ -156,7 +156,7 @@ namespace NGDiscoveredScannerListContent
                                     else
                                         ShowFirmwareDownloadNotSupportedError();
                                 }
-                                else if (pIn.Status == ScannerPluginStatuses.Installed)
+                                else if (pIn != null && pIn.Status == ScannerPluginStatuses.Installed)
                                     ShowFirmwareDownloadNoPairedScannerError();
                                 else
                                     ShowNoPlugInAvailable(selectedScanner);
@@ -284,7 +284,7 @@ namespace NGDiscoveredScannerListContent
                             else
                                 ShowFirmwareDownloadNotSupportedError();
                         }
-                        else if (pIn.Status == ScannerPluginStatuses.Installed)
+                        else if (pIn != null && pIn.Status == ScannerPluginStatuses.Installed)
                             ShowFirmwareDownloadNoPairedScannerError();
                         else
                             ShowNoPlugInAvailable(scanner);
@@ -368,7 +368,7 @@ namespace NGDiscoveredScannerListContent
                 else
                     ShowFirmwareDownloadNotSupportedError();
             }
-            else if (pIn.Status == ScannerPluginStatuses.Installed)
+            else if (pIn != null && pIn.Status == ScannerPluginStatuses.Installed)
                 ShowFirmwareDownloadNoPairedScannerError();
             else
                 ShowNoPlugInAvailable(selectedScanner);
@@ -460,7 +460,8 @@ namespace NGDiscoveredScannerListContent
                         FirmwareBundle.ConfigurationFileUri = (popUpDialog.ReturnDataObject as FirmwareUpdateItem).ConfigurationFileUri;
                         FirmwareBundle.PlugInVersionObject = (popUpDialog.ReturnDataObject as FirmwareUpdateItem).PlugInVersionObject;
                         FirmwareBundle.ConfigurationType = (popUpDialog.ReturnDataObject as FirmwareUpdateItem).ConfigurationType;
-                        ucFindScannerMultiButtonBar_UpdateFirmware();
+                        // On a worker, like the configuration pass: the update pass takes dataObj.
+                        System.Threading.ThreadPool.QueueUserWorkItem(delegate { ucFindScannerMultiButtonBar_UpdateFirmware(); });
                     }
                 }
                 else
@@ -625,7 +626,9 @@ namespace NGDiscoveredScannerListContent
                 if (result.Length > 0)
                 {
                     this.FileName = result[0];
-                    ucFindScannerMultiButtonBar_LoadConfiguration();
+                    // The pass runs on a worker, as it does for hot swap: it takes dataObj, which
+                    // the scanner events hold while they wait on the UI thread.
+                    System.Threading.ThreadPool.QueueUserWorkItem(delegate { ucFindScannerMultiButtonBar_LoadConfiguration(); });
                     // The action mode is set only after the load has been started.
                     this._ScannerAction = FindScannerMode.LoadDefaultsMisc;
                 }

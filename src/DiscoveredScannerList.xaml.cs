@@ -215,8 +215,7 @@ namespace NGDiscoveredScannerListContent
 
         void ucFilter_ApplyFilter()
         {
-            // The count is rebuilt from zero on every apply; the offline filter handler later
-            // reads this value for its "filtered scanner(s) shown" message.
+            // The count is rebuilt from zero on every apply.
             _FilteredScannerCount = 0;
             try
             {
@@ -325,9 +324,8 @@ namespace NGDiscoveredScannerListContent
                 if ((filter.txtFamily.Text.Trim().EndsWith("*")) &&
                     (filter.txtFamily.Text.Trim().Length > 1))
                 {
-                    // The prefix is taken from the untrimmed text, so trailing spaces before the
-                    // "*" stay part of the prefix.
-                    isFiltered = ((scanner.Family.ToUpper().Trim().StartsWith(filter.txtFamily.Text.Substring(0, filter.txtFamily.Text.Length - 1).ToUpper())) &&
+                    // The prefix is taken from the trimmed text, without its "*".
+                    isFiltered = ((scanner.Family.ToUpper().Trim().StartsWith(filter.txtFamily.Text.Trim().Substring(0, filter.txtFamily.Text.Trim().Length - 1).ToUpper())) &&
                                   (isFiltered));
                 }
                 else
@@ -342,7 +340,7 @@ namespace NGDiscoveredScannerListContent
                 if ((filter.txtModel.Text.Trim().EndsWith("*")) &&
                     (filter.txtModel.Text.Trim().Length > 1))
                 {
-                    isFiltered = ((scanner.Model.ToUpper().Trim().StartsWith(filter.txtModel.Text.Substring(0, filter.txtModel.Text.Length - 1).ToUpper())) &&
+                    isFiltered = ((scanner.Model.ToUpper().Trim().StartsWith(filter.txtModel.Text.Trim().Substring(0, filter.txtModel.Text.Trim().Length - 1).ToUpper())) &&
                                   (isFiltered));
                 }
                 else
@@ -357,7 +355,7 @@ namespace NGDiscoveredScannerListContent
                 if ((filter.txtSerialNumber.Text.Trim().EndsWith("*")) &&
                     (filter.txtSerialNumber.Text.Trim().Length > 1))
                 {
-                    isFiltered = ((scanner.SerialNumber.ToUpper().Trim().StartsWith(filter.txtSerialNumber.Text.Substring(0, filter.txtSerialNumber.Text.Length - 1).ToUpper())) &&
+                    isFiltered = ((scanner.SerialNumber.ToUpper().Trim().StartsWith(filter.txtSerialNumber.Text.Trim().Substring(0, filter.txtSerialNumber.Text.Trim().Length - 1).ToUpper())) &&
                         (isFiltered));
                 }
                 else
@@ -372,7 +370,7 @@ namespace NGDiscoveredScannerListContent
                 if ((filter.txtFirmware.Text.Trim().EndsWith("*")) &&
                     (filter.txtFirmware.Text.Trim().Length > 1))
                 {
-                    isFiltered = ((scanner.Firmware.ToUpper().Trim().StartsWith(filter.txtFirmware.Text.Substring(0, filter.txtFirmware.Text.Length - 1).ToUpper())) &&
+                    isFiltered = ((scanner.Firmware.ToUpper().Trim().StartsWith(filter.txtFirmware.Text.Trim().Substring(0, filter.txtFirmware.Text.Trim().Length - 1).ToUpper())) &&
                         (isFiltered));
                 }
                 else
@@ -387,7 +385,7 @@ namespace NGDiscoveredScannerListContent
                 if ((filter.txtConfigName.Text.Trim().EndsWith("*")) &&
                     (filter.txtConfigName.Text.Trim().Length > 1))
                 {
-                    isFiltered = ((scanner.Scanner.ConfigName.ToUpper().Trim().StartsWith(filter.txtConfigName.Text.Substring(0, filter.txtConfigName.Text.Length - 1).ToUpper())) &&
+                    isFiltered = ((scanner.Scanner.ConfigName.ToUpper().Trim().StartsWith(filter.txtConfigName.Text.Trim().Substring(0, filter.txtConfigName.Text.Trim().Length - 1).ToUpper())) &&
                         (isFiltered));
                 }
                 else 
@@ -491,12 +489,14 @@ namespace NGDiscoveredScannerListContent
 
         void ucFilterOffline_ApplyFilter()
         {
+            _FilteredScannerCount = 0;
             try
             {
                 for (int i = 0; i < FindScannerDataBINDER.OfflineScannerList.Count; i++)
                 {
                     if (IsFiltered(FindScannerDataBINDER.OfflineScannerList[i], ucFilterOffline, true))
                     {
+                        _FilteredScannerCount++;
                         FindScannerDataBINDER.OfflineScannerList[i].RowVisibility = Visibility.Visible;
                     }
                     else
@@ -512,8 +512,8 @@ namespace NGDiscoveredScannerListContent
             {
                 System.Console.WriteLine("Online scanner list collection [FindScannerDataBINDER.OfflineScannerList] changed.");
             }
-            // The label and the count message follow the offline filter state, but the count shown
-            // is the one left by the last online filter apply; this handler never updates it.
+            // The label and the count message follow the offline filter state; the count is the
+            // number of offline rows this apply shows.
             if (ucFilterOffline.IsFiltersOn)
             {
                 btnFiltersOffline.Content = "ON";
@@ -557,8 +557,8 @@ namespace NGDiscoveredScannerListContent
         /// <summary>
         /// Enables or disables the configuration and firmware menus from the current selection. A
         /// selected scanner that is busy (updating firmware, uploading config, temporarily
-        /// unavailable, or rebooting) disables both menus. The break only leaves the inner loop, so
-        /// a later selected item, or any non-matching row, can re-enable them.
+        /// unavailable, or rebooting) disables both menus, and they stay disabled whatever the
+        /// other selected items are.
         /// </summary>
         private void ToggleButtons()
         {
@@ -576,7 +576,7 @@ namespace NGDiscoveredScannerListContent
                         {
                             ucMenuBar.ToggleConfigurationMenu(false);
                             ucMenuBar.ToggleFirmwareMenu(false);
-                            break;
+                            return;
                         }
                         else
                         {
@@ -602,9 +602,8 @@ namespace NGDiscoveredScannerListContent
                 if (cbEnableHotSwap.IsChecked == false)
                 {
                     ToggleButtons();
-                    // Each pass clears every row that is not the current item, so after the loop
-                    // only the last selected scanner keeps IsSelected; UpdateSelection keeps
-                    // multi-selections instead.
+                    // Every selected item gets IsSelected, and every row outside the selection
+                    // loses it.
                     for (int selCount = 0; selCount < ucOnlineList.SelectedItems.Count; selCount++)
                     {
                         ScannerEx selScanner = ucOnlineList.SelectedItems[selCount];
@@ -614,7 +613,7 @@ namespace NGDiscoveredScannerListContent
                             {
                                 FindScannerDataBINDER.OnlineScannerList[i].IsSelected = true;
                             }
-                            else
+                            else if (!ucOnlineList.SelectedItems.Contains(FindScannerDataBINDER.OnlineScannerList[i]))
                             {
                                 FindScannerDataBINDER.OnlineScannerList[i].IsSelected = false;
                             }

@@ -786,7 +786,10 @@ namespace NGDiscoveredScannerListContent
 
                         // Bring the item into view to maintain the 
                         // same behavior as with a virtualizing panel.
-                        subContainer.BringIntoView();
+                        if (subContainer != null)
+                        {
+                            subContainer.BringIntoView();
+                        }
                     }
 
                     if (subContainer != null)
