@@ -56,7 +56,6 @@ namespace NGDiscoveredScannerListContent
         Object dataObj = new Object();
         Object dataObjTimeDelay = new Object();
         Object dataObj_CancelFWUpdate = new Object();
-        Object dataObj_UpdateFirmware = new Object();
         Object dataObj_Refresh = new Object();
         Object dataObj_UpdateScannerStatuses = new Object();
 
