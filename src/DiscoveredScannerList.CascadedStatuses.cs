@@ -926,7 +926,7 @@ namespace NGDiscoveredScannerListContent
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, new OnApplyfilters(ucFilter_ApplyFilter));
                 return RefreshRequired;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // A failure returns false, so the caller does not refresh. The filter is not
                 // reapplied for this call, and changes made before the exception stay in place.

@@ -18,7 +18,7 @@ namespace NGDiscoveredScannerListContent
     /// <summary>
     /// Interaction logic for DiscoveredScannerList.xaml
     /// </summary>
-    public partial class DiscoveredScannerList : UserControl, System.Windows.Markup.IComponentConnector
+    public partial class DiscoveredScannerList : UserControl
     {
         /// <summary>
         /// Drops online entries that no longer appear in a fresh discovery result. An empty or null

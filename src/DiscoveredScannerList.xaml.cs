@@ -14,7 +14,6 @@ using NGApplicationManager;
 using NGCompositeControls;
 using NGDialogs;
 using System.Collections.Specialized;
-using System.ComponentModel;
 using NGScannerCommunication;
 using NGCustomControls;
 
