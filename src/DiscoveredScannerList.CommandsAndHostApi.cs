@@ -44,7 +44,7 @@ namespace NGDiscoveredScannerListContent
         /// </summary>
         private void ucMenuBar_PrintInventoryReport()
         {
-            ((List<object>)_InventoryData.ReportScanItem).Clear();
+            _InventoryData.ReportScanItem.Clear();
 
             for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
             {
@@ -58,7 +58,7 @@ namespace NGDiscoveredScannerListContent
                 // row is still cloned. The third argument (false) is passed through as shown.
                 if (IsFiltered(FindScannerDataBINDER.OnlineScannerList[i], ucFilter, false))
                 {
-                    ((List<object>)_InventoryData.ReportScanItem).Add(o);
+                    _InventoryData.ReportScanItem.Add(o);
                 }
             }
 
@@ -71,13 +71,13 @@ namespace NGDiscoveredScannerListContent
                 o.Status = "Disconnected";
                 if (IsFiltered(FindScannerDataBINDER.OfflineScannerList[i], ucFilter, false))
                 {
-                    ((List<object>)_InventoryData.ReportScanItem).Add(o);
+                    _InventoryData.ReportScanItem.Add(o);
                 }
             }
 
             // The total counts only the filtered rows. For example, 10 online and 4 offline
             // scanners with 6 passing the filter give a ScannerTotal of 6.
-            _InventoryData.ScannerTotal = ((List<object>)_InventoryData.ReportScanItem).Count;
+            _InventoryData.ScannerTotal = _InventoryData.ReportScanItem.Count;
             _InventoryData.Filter = GetFilterString();
             ConfigPopupDialog hh = new ConfigPopupDialog();
             // The session end time is stamped when the report is opened, so it reflects the moment

@@ -391,13 +391,13 @@ namespace NGDiscoveredScannerListContent
                                         
                                     }
                                     //data upload warning
-                                    else if (((Scanner)FindScannerDataBINDER.OnlineScannerList[i]).ConfigOptionsDictionary != null && ((Scanner)FindScannerDataBINDER.OnlineScannerList[i]).ConfigOptionsDictionary.ContainsKey("100400") && ((Scanner)FindScannerDataBINDER.OnlineScannerList[i]).ConfigOptionsDictionary["100400"].CurrentValue.Value == "1")
+                                    else if (FindScannerDataBINDER.OnlineScannerList[i].ConfigOptionsDictionary != null && FindScannerDataBINDER.OnlineScannerList[i].ConfigOptionsDictionary.ContainsKey("100400") && FindScannerDataBINDER.OnlineScannerList[i].ConfigOptionsDictionary["100400"].CurrentValue.Value == "1")
                                     {
                                         GlobalEnumerations.MessageActionType actionType = ShowMessageDialog(GlobalEnumerations.MessageDialogType.DOWNLOADMODEWARNING, FindScannerDataBINDER.OnlineScannerList[i] );
                                        
                                         if (actionType == GlobalEnumerations.MessageActionType.NOCHONLY)
                                         {                                   
-                                            ((Scanner)FindScannerDataBINDER.OnlineScannerList[i]).ConfigOptionsDictionary["100400"].CurrentValue.Value = "0";
+                                            FindScannerDataBINDER.OnlineScannerList[i].ConfigOptionsDictionary["100400"].CurrentValue.Value = "0";
                                         }
                                         if (actionType != GlobalEnumerations.MessageActionType.CANCEL)
                                         {

@@ -526,8 +526,8 @@ namespace NGDiscoveredScannerListContent
                     {
                         foreach (ScannerEx si in SelectedItems)
                         {
-                            // Compared as objects so reference identity decides membership.
-                            if ((object)si == (object)smodel.Item)
+                            // Reference identity decides membership.
+                            if (si == smodel.Item)
                             {
                                 this._treeViewSelectionChanged();
                                 return;
@@ -865,7 +865,7 @@ namespace NGDiscoveredScannerListContent
                             tmpScanner.ActionMessage.Trim() != "Uploading config:" &&
                             !tmpScanner.ActionMessage.StartsWith("Reboot"))
                         {
-                            SelectedItems.Add((ScannerEx)((CascadedModel)this.treeView1.SelectedItem).Item);
+                            SelectedItems.Add(tmpScanner);
                         }
                     }
 
