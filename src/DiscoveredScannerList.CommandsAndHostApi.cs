@@ -210,8 +210,6 @@ namespace NGDiscoveredScannerListContent
 
         private void ucMenuBar_FlashAll()
         {
-            DateTime time = DateTime.Now;
-
             for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
             {
                 ScannerEx dpi = FindScannerDataBINDER.OnlineScannerList[i];
@@ -227,8 +225,6 @@ namespace NGDiscoveredScannerListContent
                     ApplicationManager.GetManager().SetRSMScannerStateAsync(dpi.Scanner, GlobalEnumerations.RSMScannerStates.FLASH, 200);
                 }
             }
-            TimeSpan finalTime = DateTime.Now - time;
-
             // The tree model is rebuilt from the flat list and rebound so that the tree view shows
             // the current rows.
             FindScannerDataBINDER.OnlineCascadedScannerList = CascadedModel.CreateCascadedModel(FindScannerDataBINDER.OnlineScannerList, FindScannerDataBINDER.OnlineScaleList);
@@ -256,7 +252,6 @@ namespace NGDiscoveredScannerListContent
 
         private void ucOnlineList_FlashBeep()
         {
-            DateTime time = DateTime.Now;
             // The selection is synchronized before reading IsSelected. Without this, the loop
             // would act on stale selection flags.
             UpdateSelection();
@@ -287,7 +282,6 @@ namespace NGDiscoveredScannerListContent
 
             FindScannerDataBINDER.OnlineCascadedScannerList = CascadedModel.CreateCascadedModel(FindScannerDataBINDER.OnlineScannerList, FindScannerDataBINDER.OnlineScaleList);
             ucOnlineList.treeView1.ItemsSource = FindScannerDataBINDER.OnlineCascadedScannerList;
-            TimeSpan finalTime = DateTime.Now - time;
         }
 
         private void ucOnlineList_StopFlashBeep()
@@ -379,7 +373,6 @@ namespace NGDiscoveredScannerListContent
         /// </summary>
         public bool IsBusy()
         {
-            bool result = false;
             for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
             {
                 // Any row that is updating, uploading, rebooting or resetting makes the method
@@ -400,7 +393,7 @@ namespace NGDiscoveredScannerListContent
             FindScannerDataBINDER.OnlineCascadedScannerList = CascadedModel.CreateCascadedModel(FindScannerDataBINDER.OnlineScannerList, FindScannerDataBINDER.OnlineScaleList);
             ucOnlineList.treeView1.ItemsSource = FindScannerDataBINDER.OnlineCascadedScannerList;
 
-            return result;
+            return false;
         }
 
         /// <summary>

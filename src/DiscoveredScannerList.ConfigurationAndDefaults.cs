@@ -275,9 +275,7 @@ namespace NGDiscoveredScannerListContent
                 {
                     this.Dispatcher.Invoke(DispatcherPriority.Send, (OnRefreshRequest)refreshScannerList);
                 }
-                RSMScanner RemoveScanner = new RSMScanner(SerailNumber, Model, null);
-                FindScannerDataBINDER.RemoveScanner(RemoveScanner);
-                RemoveScanner = null;
+                FindScannerDataBINDER.RemoveScanner(new RSMScanner(SerailNumber, Model, null));
                 this.Dispatcher.Invoke(DispatcherPriority.Send, (OnApplyfilters)ucFilter_ApplyFilter);
             }
         }

@@ -103,24 +103,12 @@ namespace NGDiscoveredScannerListContent
         
         public void SetOnlineListView()
         {
-            Binding OnlineListBinding = new Binding();
-            OnlineListBinding.Source = FindScannerDataBINDER.OnlineCascadedScannerList;
-            OnlineListBinding.Mode = BindingMode.TwoWay;
-
-
             ucOnlineList.treeView1.ItemsSource = FindScannerDataBINDER.OnlineCascadedScannerList;
-            OnlineListBinding = null;
         }
         
         public void SetOfflineListView()
         {
-            Binding OfflineListBinding = new Binding();
-            OfflineListBinding.Source = FindScannerDataBINDER.OfflineCascadedScannerList;
-            OfflineListBinding.Mode = BindingMode.OneWay;
-
             ucOfflineList.treeView1.ItemsSource = FindScannerDataBINDER.OfflineCascadedScannerList;
-            OfflineListBinding = null;
-
         }
 
         
@@ -160,9 +148,7 @@ namespace NGDiscoveredScannerListContent
                 }
                 // A bare RSMScanner built from the serial and model identifies the entry for
                 // RemoveScanner; it is removed whether or not a match was found above.
-                RSMScanner aScanner = new RSMScanner(SerailNumber, Model, null);
-                FindScannerDataBINDER.RemoveScanner(aScanner);
-                aScanner = null;
+                FindScannerDataBINDER.RemoveScanner(new RSMScanner(SerailNumber, Model, null));
                
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, new OnApplyfilters(ucFilter_ApplyFilter));
             }

@@ -120,16 +120,15 @@ namespace NGDiscoveredScannerListContent
                             {
                                 // The scanner returned by CompareRSMScanners stands in for the
                                 // whole list when the plugin is chosen and the dialog opens.
-                                RSMScanner selectedScanner = scanner;
                                 Mouse.OverrideCursor = Cursors.Wait;
                                 ScannerPlugIn pIn = ApplicationManager.GetManager().GetSupportedPlugin(scanner);
                                 Mouse.OverrideCursor = Cursors.Arrow;
                                 if (pIn != null && pIn.IsAvailable == true)
                                 {
-                                    if (selectedScanner.LatestPlugIn.IsAvailable == true)
+                                    if (scanner.LatestPlugIn.IsAvailable == true)
                                     {
                                         //This scenario deals will pre-firmware-v3 Bluetooth scanners
-                                        if (selectedScanner.BluetoothState == RSMConstants.BT_SCANNER_PAIRED)
+                                        if (scanner.BluetoothState == RSMConstants.BT_SCANNER_PAIRED)
                                         {
                                             Mouse.OverrideCursor = Cursors.Wait;
                                             // Every scanner in the list must be ready, not just
@@ -151,7 +150,7 @@ namespace NGDiscoveredScannerListContent
                                         }
                                         // The true argument opens the multiple-select firmware
                                         // dialog.
-                                        SelectFirmware(selectedScanner, pIn, true);
+                                        SelectFirmware(scanner, pIn, true);
                                     }
                                     else
                                         ShowFirmwareDownloadNotSupportedError();
@@ -159,7 +158,7 @@ namespace NGDiscoveredScannerListContent
                                 else if (pIn != null && pIn.Status == ScannerPluginStatuses.Installed)
                                     ShowFirmwareDownloadNoPairedScannerError();
                                 else
-                                    ShowNoPlugInAvailable(selectedScanner);
+                                    ShowNoPlugInAvailable(scanner);
                             }
                             else
                             {
@@ -599,17 +598,10 @@ namespace NGDiscoveredScannerListContent
         private void ucMenuBar_LoadConfiguration()
         {
             string[] result = null;
-            int loadConfigMode = 1;
-            bool isScannerBusy = false;
 
-            isScannerBusy = PreCheckIfScannerIsBusy();
-
-            // loadConfigMode is always 1 here, so a busy scanner always stops the load.
-            if (loadConfigMode == 1)
-            {
-                if (isScannerBusy == true)
-                    return;
-            }
+            // A busy scanner always stops the load.
+            if (PreCheckIfScannerIsBusy())
+                return;
 
             // The busy check may have deselected scanners, so the selection is read after it.
             if (this.ucOnlineList.SelectedItems.Count > 0)

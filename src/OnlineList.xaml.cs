@@ -200,7 +200,6 @@ namespace NGDiscoveredScannerListContent
 
         private void treeview_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            ICollectionView dataView = (ICollectionView)sender;
         }
 
         private void btnCancelUpdateFirmwareMulti_Click(object sender, RoutedEventArgs e)
@@ -474,7 +473,7 @@ namespace NGDiscoveredScannerListContent
 
         private void Border_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            CascadedModel smodel = new CascadedModel();
+            CascadedModel smodel;
             // Null when the press hits empty space or an expander toggle; both fall through to the
             // no-item branch.
             TreeViewItem item = FindTreeViewItem(e.OriginalSource);
@@ -843,7 +842,6 @@ namespace NGDiscoveredScannerListContent
 
         public void SelectAllTreeViewItems()
         {
-            int itemSize = 0;
             SelectedItems.Clear();
 
             foreach (var tvi in GetExpandedTreeViewItems(this.treeView1))
@@ -869,7 +867,6 @@ namespace NGDiscoveredScannerListContent
                         }
                     }
 
-                    itemSize++;
                 }
             }
         }
