@@ -476,7 +476,7 @@ namespace NGDiscoveredScannerListContent
                                 // scanner, is rebooting or in its set-to-defaults completion
                                 // delay. It controls only how this scanner is shown and is not
                                 // returned.
-                                bool IsRefreshRequired = false;
+                                bool IsFamilyRebooting = false;
                                 ScannnerWithActivity.CurrentActivity = NewActivity;
 
                                 //cascade Disconnected from parent to children
@@ -503,7 +503,7 @@ namespace NGDiscoveredScannerListContent
                                                 // device.
                                                 if (FindScannerDataBINDER.OnlineScannerList[i].IsRebooting || FindScannerDataBINDER.OnlineScannerList[i].SetToDefaultCompletionDelay)
                                                 {
-                                                    IsRefreshRequired = true;
+                                                    IsFamilyRebooting = true;
                                                 }
                                             }
                                         }
@@ -512,7 +512,7 @@ namespace NGDiscoveredScannerListContent
 
                                     //downwards only check
                                     //disconnect only set to disconnected if nobody is rebooting or completing a reset to defaults, revert to temporarily unavailable otherwise
-                                    if (IsRefreshRequired == false)
+                                    if (IsFamilyRebooting == false)
                                     {
                                         // No family member is mid-reboot or mid-reset, so the
                                         // disconnect is shown as it is.

@@ -51,14 +51,14 @@ namespace NGDiscoveredScannerListContent
                 // Each scanner is cloned so that the report TimeStamp and Status strings do not
                 // change the live scanner object. Example: a scan time of 14:05 on 3 March 2021
                 // prints as "03/Mar/2021 14:05".
-                RSMScanner o = FindScannerDataBINDER.OnlineScannerList[i].Scanner.Clone();
-                o.TimeStamp = FindScannerDataBINDER.OnlineScannerList[i].TimeStamp.ToString("dd/MMM/yyyy HH:mm");
-                o.Status = "Connected";
+                RSMScanner scanner = FindScannerDataBINDER.OnlineScannerList[i].Scanner.Clone();
+                scanner.TimeStamp = FindScannerDataBINDER.OnlineScannerList[i].TimeStamp.ToString("dd/MMM/yyyy HH:mm");
+                scanner.Status = "Connected";
                 // Only rows that pass the current online filter appear in the report, but every
                 // row is still cloned. The third argument (false) is passed through as shown.
                 if (IsFiltered(FindScannerDataBINDER.OnlineScannerList[i], ucFilter, false))
                 {
-                    _InventoryData.ReportScanItem.Add(o);
+                    _InventoryData.ReportScanItem.Add(scanner);
                 }
             }
 
@@ -66,12 +66,12 @@ namespace NGDiscoveredScannerListContent
             // ucFilterOffline.
             for (int i = 0; i < FindScannerDataBINDER.OfflineScannerList.Count; i++)
             {
-                RSMScanner o = FindScannerDataBINDER.OfflineScannerList[i].Scanner.Clone();
-                o.TimeStamp = FindScannerDataBINDER.OfflineScannerList[i].TimeStamp.ToString("dd/MMM/yyyy HH:mm");
-                o.Status = "Disconnected";
+                RSMScanner scanner = FindScannerDataBINDER.OfflineScannerList[i].Scanner.Clone();
+                scanner.TimeStamp = FindScannerDataBINDER.OfflineScannerList[i].TimeStamp.ToString("dd/MMM/yyyy HH:mm");
+                scanner.Status = "Disconnected";
                 if (IsFiltered(FindScannerDataBINDER.OfflineScannerList[i], ucFilter, false))
                 {
-                    _InventoryData.ReportScanItem.Add(o);
+                    _InventoryData.ReportScanItem.Add(scanner);
                 }
             }
 
@@ -79,14 +79,14 @@ namespace NGDiscoveredScannerListContent
             // scanners with 6 passing the filter give a ScannerTotal of 6.
             _InventoryData.ScannerTotal = _InventoryData.ReportScanItem.Count;
             _InventoryData.Filter = GetFilterString();
-            ConfigPopupDialog hh = new ConfigPopupDialog();
+            ConfigPopupDialog popUpDialog = new ConfigPopupDialog();
             // The session end time is stamped when the report is opened, so it reflects the moment
             // of printing.
             _ActivityData.SessionEndDate = DateTime.Now;
-            hh.Owner = ApplicationManager.GetManager().MainWindowObject as Window;
-            hh.SetReportDialogDisplayType(GlobalEnumerations.LoadDialogType.PrintInventoryCustomReport, _InventoryData);
-            hh.ShowDialog();
-            hh = null;
+            popUpDialog.Owner = ApplicationManager.GetManager().MainWindowObject as Window;
+            popUpDialog.SetReportDialogDisplayType(GlobalEnumerations.LoadDialogType.PrintInventoryCustomReport, _InventoryData);
+            popUpDialog.ShowDialog();
+            popUpDialog = null;
         }
 
         private void WaitDialogWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -212,17 +212,17 @@ namespace NGDiscoveredScannerListContent
         {
             for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
             {
-                ScannerEx dpi = FindScannerDataBINDER.OnlineScannerList[i];
+                ScannerEx scanner = FindScannerDataBINDER.OnlineScannerList[i];
 
                 // Hidden rows, and rows that are updating, uploading, rebooting or temporarily
                 // unavailable, are skipped, so a flash request does not disturb those devices.
                 // Unlike the refresh filter, "Cancelling:" and "Resetting to default..." rows are
                 // still flashed.
-                if (dpi.RowVisibility == Visibility.Visible && dpi.ActionMessage.Trim() != "Updating firmware:" &&
-                    dpi.ActionMessage.Trim() != "Temporarily Unavailable" && dpi.ActionMessage.Trim() != "Uploading config:" &&
-                    !dpi.ActionMessage.Trim().StartsWith("Reboot"))
+                if (scanner.RowVisibility == Visibility.Visible && scanner.ActionMessage.Trim() != "Updating firmware:" &&
+                    scanner.ActionMessage.Trim() != "Temporarily Unavailable" && scanner.ActionMessage.Trim() != "Uploading config:" &&
+                    !scanner.ActionMessage.Trim().StartsWith("Reboot"))
                 {
-                    ApplicationManager.GetManager().SetRSMScannerStateAsync(dpi.Scanner, GlobalEnumerations.RSMScannerStates.FLASH, 200);
+                    ApplicationManager.GetManager().SetRSMScannerStateAsync(scanner.Scanner, GlobalEnumerations.RSMScannerStates.FLASH, 200);
                 }
             }
             // The tree model is rebuilt from the flat list and rebound so that the tree view shows
@@ -236,13 +236,13 @@ namespace NGDiscoveredScannerListContent
         {
             for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
             {
-                ScannerEx dpi = FindScannerDataBINDER.OnlineScannerList[i];
+                ScannerEx scanner = FindScannerDataBINDER.OnlineScannerList[i];
 
-                if (dpi.RowVisibility == Visibility.Visible && dpi.ActionMessage.Trim() != "Updating firmware:" &&
-                    dpi.ActionMessage.Trim() != "Temporarily Unavailable" && dpi.ActionMessage.Trim() != "Uploading config:" &&
-                    !dpi.ActionMessage.Trim().StartsWith("Reboot"))
+                if (scanner.RowVisibility == Visibility.Visible && scanner.ActionMessage.Trim() != "Updating firmware:" &&
+                    scanner.ActionMessage.Trim() != "Temporarily Unavailable" && scanner.ActionMessage.Trim() != "Uploading config:" &&
+                    !scanner.ActionMessage.Trim().StartsWith("Reboot"))
                 {
-                    ApplicationManager.GetManager().SetRSMScannerStateAsync(dpi.Scanner, GlobalEnumerations.RSMScannerStates.FLASH_STOP, 200);
+                    ApplicationManager.GetManager().SetRSMScannerStateAsync(scanner.Scanner, GlobalEnumerations.RSMScannerStates.FLASH_STOP, 200);
                 }
             }
 
@@ -257,22 +257,22 @@ namespace NGDiscoveredScannerListContent
             UpdateSelection();
             for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
             {
-                ScannerEx dpi = FindScannerDataBINDER.OnlineScannerList[i];
-                if (dpi.IsSelected && !dpi.IsBusy)
+                ScannerEx scanner = FindScannerDataBINDER.OnlineScannerList[i];
+                if (scanner.IsSelected && !scanner.IsBusy)
                 {
                     // Any message containing "ERROR" in any letter case uses the error flash
                     // pattern instead of the normal one.
-                    if(dpi.ActionMessage.ToUpper().Contains("ERROR"))
+                    if(scanner.ActionMessage.ToUpper().Contains("ERROR"))
                     {
                         //Flashing Error Scanners.
                         ApplicationManager.GetManager().SetRSMScannerStateAsync(
-                        dpi.Scanner, GlobalEnumerations.RSMScannerStates.ERROR_FLASH_BEEP, 200);
+                        scanner.Scanner, GlobalEnumerations.RSMScannerStates.ERROR_FLASH_BEEP, 200);
                     }
                     else
                     {
                         //Flashing Normal Scanners.
                         ApplicationManager.GetManager().SetRSMScannerStateAsync(
-                        dpi.Scanner, GlobalEnumerations.RSMScannerStates.FLASH_BEEP, 200);
+                        scanner.Scanner, GlobalEnumerations.RSMScannerStates.FLASH_BEEP, 200);
                     }
                     // The UI thread sleeps 200 ms per selected scanner, so 10 selected scanners
                     // freeze the window for about 2 seconds.
@@ -288,18 +288,18 @@ namespace NGDiscoveredScannerListContent
         {
             for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
             {
-                ScannerEx dpi = FindScannerDataBINDER.OnlineScannerList[i];
-                if (dpi.IsSelected && !dpi.IsBusy)
+                ScannerEx scanner = FindScannerDataBINDER.OnlineScannerList[i];
+                if (scanner.IsSelected && !scanner.IsBusy)
                 {
-                    if (dpi.ActionMessage.ToUpper().Contains("ERROR"))
+                    if (scanner.ActionMessage.ToUpper().Contains("ERROR"))
                     {
                         ApplicationManager.GetManager().SetRSMScannerStateAsync(
-                        dpi.Scanner, GlobalEnumerations.RSMScannerStates.ERROR_FLASH_STOP, 200);
+                        scanner.Scanner, GlobalEnumerations.RSMScannerStates.ERROR_FLASH_STOP, 200);
                     }
                     else
                     {
                         ApplicationManager.GetManager().SetRSMScannerStateAsync(
-                        dpi.Scanner, GlobalEnumerations.RSMScannerStates.FLASH_STOP, 200);
+                        scanner.Scanner, GlobalEnumerations.RSMScannerStates.FLASH_STOP, 200);
                     }
                     // The same 200 ms pause applies per scanner when stopping, so stop requests go
                     // out at the same pace as start requests.
@@ -430,7 +430,7 @@ namespace NGDiscoveredScannerListContent
             }
             else
             {
-                bool strError = false;
+                bool refresh = false;
                 for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                 {
                     if (FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() == "Updating firmware:" ||
@@ -448,9 +448,9 @@ namespace NGDiscoveredScannerListContent
                         _AbortCount++;
                         FindScannerDataBINDER.OnlineScannerList[i].CurrentActivity = "Busy";
                         FindScannerDataBINDER.OnlineScannerList[i].NewActivity = "Error";
-                        // strError holds only the result for the last row that was cancelled.
+                        // refresh holds only the result for the last row that was cancelled.
                         // Earlier results are overwritten.
-                        strError = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[i],
+                        refresh = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[i],
                                     FindScannerDataBINDER.OnlineScannerList[i].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[i].NewActivity);
                     }
 
@@ -462,7 +462,7 @@ namespace NGDiscoveredScannerListContent
 
                 // DispatcherPriority.Send makes the list refresh run before any other queued work
                 // on the UI thread. Invoke blocks until it finishes.
-                if (strError)
+                if (refresh)
                     this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, new OnRefreshRequest(refreshScannerList));
 
                 FindScannerDataBINDER.OnlineCascadedScannerList = CascadedModel.CreateCascadedModel(FindScannerDataBINDER.OnlineScannerList, FindScannerDataBINDER.OnlineScaleList);
@@ -680,11 +680,11 @@ namespace NGDiscoveredScannerListContent
 
         private void PrintUSBOPOSBarcode()
         {
-            ConfigPopupDialog hh = new ConfigPopupDialog();
-            hh.Owner = ApplicationManager.GetManager().MainWindowObject as Window;
-            hh.SetReportDialogDisplayType(GlobalEnumerations.LoadDialogType.PrintUSBOPOSBarcode, null);
-            hh.ShowDialog();
-            hh = null;
+            ConfigPopupDialog popUpDialog = new ConfigPopupDialog();
+            popUpDialog.Owner = ApplicationManager.GetManager().MainWindowObject as Window;
+            popUpDialog.SetReportDialogDisplayType(GlobalEnumerations.LoadDialogType.PrintUSBOPOSBarcode, null);
+            popUpDialog.ShowDialog();
+            popUpDialog = null;
         }
 
     }

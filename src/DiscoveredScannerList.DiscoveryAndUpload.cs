@@ -86,7 +86,7 @@ namespace NGDiscoveredScannerListContent
         //checks if the model and serialnumber of the scanner exists in the online scannerEx List
         private Boolean IsScannerOnline(string model, string serial)
         {
-            Boolean bFlag = false;
+            Boolean found = false;
             for (Int32 i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
             {               
                 // Unlike ValidateRefresh, this compares against the wrapped Scanner's serial and
@@ -94,11 +94,11 @@ namespace NGDiscoveredScannerListContent
                 if (FindScannerDataBINDER.OnlineScannerList[i].Scanner.SerialNumber.Trim().Equals(serial.Trim()) && 
                     FindScannerDataBINDER.OnlineScannerList[i].Scanner.Model.Trim().Equals(model.Trim()) )
                 {
-                    bFlag = true;
+                    found = true;
                     break;
                 }
             }
-            return bFlag;
+            return found;
         }
         
         public void SetOnlineListView()

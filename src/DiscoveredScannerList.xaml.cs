@@ -697,7 +697,7 @@ namespace NGDiscoveredScannerListContent
             {
                 if (activity.Equals("Discovered"))
                 {
-                    bool _isScannerSDisconnected = false;
+                    bool isScannerRecorded = false;
                     // Searches from the newest entry back for the same serial number and model. A
                     // rediscovery is logged only when that scanner's most recent entry is
                     // "Disconnected", which keeps repeated refreshes from adding duplicate
@@ -710,11 +710,11 @@ namespace NGDiscoveredScannerListContent
                             {
                                 _ActivityData.ReportScanItem.Add(scanner);
                             }
-                            _isScannerSDisconnected = true;
+                            isScannerRecorded = true;
                             break;
                         }
                     }
-                    if (!_isScannerSDisconnected)
+                    if (!isScannerRecorded)
                     {
                         _ActivityData.ReportScanItem.Add(scanner);
                     }

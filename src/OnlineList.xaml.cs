@@ -208,8 +208,8 @@ namespace NGDiscoveredScannerListContent
 
             // Uses the tree's current selection rather than the row that owns the button; this
             // relies on the preview mouse-down having selected that row first.
-            CascadedModel sm = this.treeView1.SelectedItem as CascadedModel;
-            RSMScanner scanner = (sm.Item as ScannerEx).Scanner;
+            CascadedModel model = this.treeView1.SelectedItem as CascadedModel;
+            RSMScanner scanner = (model.Item as ScannerEx).Scanner;
 
             _cancelUpdateFirmware(scanner.SerialNumber, scanner.Model);
             (sender as System.Windows.Controls.Button).IsEnabled = true;
@@ -406,21 +406,21 @@ namespace NGDiscoveredScannerListContent
             TreeViewItem item = FindTreeViewItem(e.OriginalSource);
             if (item != null && this.treeView1.SelectedItem != null)
             {
-                CascadedModel cmt = this.treeView1.SelectedItem as CascadedModel;
+                CascadedModel model = this.treeView1.SelectedItem as CascadedModel;
 
                 // Disabled rows never open a plug-in.
-                if (cmt.IsRowEnabled)
+                if (model.IsRowEnabled)
                 {
                     // Selection type 2 only tests for a ScannerEx and leaves context-menu
                     // visibility unchanged.
-                    if (IsScannerExItem(cmt.Item, 2, false))
+                    if (IsScannerExItem(model.Item, 2, false))
                     {
-                        RSMScanner scanner = (cmt.Item as ScannerEx).Scanner;
+                        RSMScanner scanner = (model.Item as ScannerEx).Scanner;
                         if (scanner != null)
                         {
                             // A busy scanner, such as one in the middle of a firmware update, is
                             // not opened.
-                            if (!(cmt.Item as ScannerEx).IsBusy)
+                            if (!(model.Item as ScannerEx).IsBusy)
                             {
                                 // The installed plug-in is preferred; the latest plug-in is
                                 // offered only after the user confirms, and otherwise the user is
@@ -444,11 +444,11 @@ namespace NGDiscoveredScannerListContent
                             }
                         }
                     }
-                    else if (cmt.Item as RSMScale != null)
+                    else if (model.Item as RSMScale != null)
                     {
                         // A scale opens the plug-in of the scanner it is attached to; scales skip
                         // the busy check that scanners get.
-                        RSMScanner scanner = (cmt.Item as RSMScale).ParentScanner;
+                        RSMScanner scanner = (model.Item as RSMScale).ParentScanner;
                         if (scanner != null)
                         {
                             if (scanner.PlugIn.IsAvailable)
