@@ -16,22 +16,22 @@ namespace NGSolutionGlobals
     /// </summary>
     public class FindMultipleScannerData : INotifyPropertyChanged
     {
-        public delegate void ScanerRebootTimeoutDelegate(string serialNumber, string model);
-        public delegate void ScanerDelayTimeoutDelegate(string serialNumber, string model, int hash);
-        public delegate void ScanerConfigureAsyncTimeoutDelegate(ScannerEx scanner);
-        public delegate void ScanerFirmwareUpdateAsyncTimeoutDelegate(ScannerEx scanner);
+        public delegate void ScannerRebootTimeoutDelegate(string serialNumber, string model);
+        public delegate void ScannerDelayTimeoutDelegate(string serialNumber, string model, int hash);
+        public delegate void ScannerConfigureAsyncTimeoutDelegate(ScannerEx scanner);
+        public delegate void ScannerFirmwareUpdateAsyncTimeoutDelegate(ScannerEx scanner);
 
         /// <summary>A rebooting scanner was lost and did not come back in time.</summary>
-        public event ScanerRebootTimeoutDelegate ScanerRebootTimeout;
+        public event ScannerRebootTimeoutDelegate ScannerRebootTimeout;
 
-        /// <summary>The delay of a row's reset to defaults ended; hash is its DelayTimerHasCode.</summary>
-        public event ScanerDelayTimeoutDelegate ScanerDelayTimeout;
+        /// <summary>The delay of a row's reset to defaults ended; hash is its DelayTimerHashCode.</summary>
+        public event ScannerDelayTimeoutDelegate ScannerDelayTimeout;
 
         /// <summary>The timer of StartConfigureAsyncTimer fired: the upload is to be sent.</summary>
-        public event ScanerConfigureAsyncTimeoutDelegate ScanerConfigureAsyncTimeout;
+        public event ScannerConfigureAsyncTimeoutDelegate ScannerConfigureAsyncTimeout;
 
         /// <summary>The timer of StartFirmwareUpdateAsyncTimer fired: the update is to be sent.</summary>
-        public event ScanerFirmwareUpdateAsyncTimeoutDelegate ScanerFirmwareUpdateAsyncTimeout;
+        public event ScannerFirmwareUpdateAsyncTimeoutDelegate ScannerFirmwareUpdateAsyncTimeout;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -306,7 +306,7 @@ namespace NGSolutionGlobals
 
         internal void RaiseConfigureAsyncTimeout(ScannerEx row)
         {
-            ScanerConfigureAsyncTimeoutDelegate handler = ScanerConfigureAsyncTimeout;
+            ScannerConfigureAsyncTimeoutDelegate handler = ScannerConfigureAsyncTimeout;
             if (handler != null)
             {
                 handler(row);
@@ -315,7 +315,7 @@ namespace NGSolutionGlobals
 
         internal void RaiseFirmwareUpdateAsyncTimeout(ScannerEx row)
         {
-            ScanerFirmwareUpdateAsyncTimeoutDelegate handler = ScanerFirmwareUpdateAsyncTimeout;
+            ScannerFirmwareUpdateAsyncTimeoutDelegate handler = ScannerFirmwareUpdateAsyncTimeout;
             if (handler != null)
             {
                 handler(row);
@@ -324,7 +324,7 @@ namespace NGSolutionGlobals
 
         internal void RaiseDelayTimeout(ScannerEx row, int code)
         {
-            ScanerDelayTimeoutDelegate handler = ScanerDelayTimeout;
+            ScannerDelayTimeoutDelegate handler = ScannerDelayTimeout;
             if (handler != null)
             {
                 handler(row.SerialNumber, row.Model, code);
@@ -334,7 +334,7 @@ namespace NGSolutionGlobals
 
         internal void RaiseRebootTimeout(ScannerEx row)
         {
-            ScanerRebootTimeoutDelegate handler = ScanerRebootTimeout;
+            ScannerRebootTimeoutDelegate handler = ScannerRebootTimeout;
             if (handler != null)
             {
                 handler(row.SerialNumber, row.Model);

@@ -16,9 +16,9 @@ namespace NGSolutionGlobals
     {
         // Delay before a configure or firmware request is sent, so the new status shows first.
         private const int AsyncStartDelay = 500;
-        // How long a reset to defaults may take before ScanerDelayTimeout is raised.
+        // How long a reset to defaults may take before ScannerDelayTimeout is raised.
         private const int SetToDefaultDelay = 60000;
-        // How long a rebooting scanner may stay lost before ScanerRebootTimeout is raised.
+        // How long a rebooting scanner may stay lost before ScannerRebootTimeout is raised.
         private const int RebootWait = 120000;
         // How long the busy highlight of a row stays before it fades.
         private const int FadeDelay = 3000;
@@ -171,8 +171,8 @@ namespace NGSolutionGlobals
         /// <summary>Configuration file to load after a firmware update; "" for none.</summary>
         public string FirmwareConfigurationUri { get; set; } = "";
 
-        /// <summary>Code of the running delay timer, passed back by ScanerDelayTimeout.</summary>
-        public int DelayTimerHasCode { get; set; }
+        /// <summary>Code of the running delay timer, passed back by ScannerDelayTimeout.</summary>
+        public int DelayTimerHashCode { get; set; }
 
         /// <summary>Held "Temporarily Unavailable" by its host's reset to defaults.</summary>
         public bool IsChildSettoDefault { get; set; }
@@ -218,8 +218,8 @@ namespace NGSolutionGlobals
         }
 
         /// <summary>
-        /// True starts the delay of a reset to defaults (with a new DelayTimerHasCode); when it
-        /// ends, the binder raises ScanerDelayTimeout and this goes back to false. False stops it.
+        /// True starts the delay of a reset to defaults (with a new DelayTimerHashCode); when it
+        /// ends, the binder raises ScannerDelayTimeout and this goes back to false. False stops it.
         /// </summary>
         public bool SetToDefaultCompletionDelay
         {
@@ -233,7 +233,7 @@ namespace NGSolutionGlobals
                 if (value)
                 {
                     int code = Interlocked.Increment(ref _LastDelayCode);
-                    DelayTimerHasCode = code;
+                    DelayTimerHashCode = code;
                     _DelayTimer.Start(SetToDefaultDelay, () => DelayTimerElapsed(code));
                 }
                 else
@@ -318,13 +318,13 @@ namespace NGSolutionGlobals
         /// <summary>The scanner was lost but the row is kept until it comes back (or times out).</summary>
         internal bool IsLost { get; set; }
 
-        /// <summary>Shortly after, the binder raises ScanerConfigureAsyncTimeout with this row.</summary>
+        /// <summary>Shortly after, the binder raises ScannerConfigureAsyncTimeout with this row.</summary>
         public void StartConfigureAsyncTimer()
         {
             _ConfigureTimer.Start(AsyncStartDelay, () => _Binder.RaiseConfigureAsyncTimeout(this));
         }
 
-        /// <summary>Shortly after, the binder raises ScanerFirmwareUpdateAsyncTimeout with this row.</summary>
+        /// <summary>Shortly after, the binder raises ScannerFirmwareUpdateAsyncTimeout with this row.</summary>
         public void StartFirmwareUpdateAsyncTimer()
         {
             _FirmwareTimer.Start(AsyncStartDelay, () => _Binder.RaiseFirmwareUpdateAsyncTimeout(this));

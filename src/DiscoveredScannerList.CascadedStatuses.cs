@@ -18,7 +18,7 @@ namespace NGDiscoveredScannerListContent
         /// most cascades by its SerialNumber. A false result means either that no refresh is needed
         /// or that an exception was swallowed.
         /// </summary>
-        private bool UpdateCascadedScannerStatuses(NGSolutionGlobals.ScannerEx ScannnerWithActivity, string CurrentActivity, string NewActivity)
+        private bool UpdateCascadedScannerStatuses(NGSolutionGlobals.ScannerEx ScannerWithActivity, string CurrentActivity, string NewActivity)
         {
             // Any exception from a family member whose ActionMessage or Scanner is null is caught
             // below. It ends the whole update part-way, so some members may already have been
@@ -42,14 +42,14 @@ namespace NGDiscoveredScannerListContent
                         {
                             case "Busy":
                                 //cascaded downwards
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
+                                ScannerWithActivity.CurrentActivity = NewActivity;
                                 // The line above has already updated the scanner itself. The loop
                                 // below leaves that scanner alone and changes only the other
                                 // members of its family.
-                                if (ScannnerWithActivity != null)
+                                if (ScannerWithActivity != null)
                                 {
                                     //update child scanners lower in the tree, don't overwrite the parent that was explicitly updated below
-                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannnerWithActivity);
+                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannerWithActivity);
 
                                     for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                                     {
@@ -66,7 +66,7 @@ namespace NGDiscoveredScannerListContent
                                                 // progress from being hidden behind "Temporarily
                                                 // Unavailable". The same exclusion is used in every
                                                 // cascade below.
-                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannnerWithActivity.SerialNumber
+                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannerWithActivity.SerialNumber
                                                     && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
                                                 {
                                                     FindScannerDataBINDER.OnlineScannerList[i].IsTemporarilyUnavailable = true;
@@ -91,14 +91,14 @@ namespace NGDiscoveredScannerListContent
                             case "Unavailable":
                                 //the action state of the parent gets updated in the onautorefresh, but not the childen, hence cascade it down
 
-                                ScannnerWithActivity.ActionMessage = "Temporarily Unavailable";
+                                ScannerWithActivity.ActionMessage = "Temporarily Unavailable";
 
 
-                                ScannnerWithActivity.ShowActionError = Visibility.Hidden;
-                                ScannnerWithActivity.ShowActionCancel = Visibility.Hidden;
-                                ScannnerWithActivity.ShowActionProgress = Visibility.Hidden;
+                                ScannerWithActivity.ShowActionError = Visibility.Hidden;
+                                ScannerWithActivity.ShowActionCancel = Visibility.Hidden;
+                                ScannerWithActivity.ShowActionProgress = Visibility.Hidden;
 
-                                ScannnerWithActivity.CurrentActivity = "Unavailable";
+                                ScannerWithActivity.CurrentActivity = "Unavailable";
                                 break;
 
                             // The first block only runs while Bluetooth is enabled on the scanner.
@@ -106,16 +106,16 @@ namespace NGDiscoveredScannerListContent
                             // this scanner's Id. The second block runs for a top-level scanner and
                             // clears every family member.
                             case "Disconnected":
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
+                                ScannerWithActivity.CurrentActivity = NewActivity;
 
                                 //sub scanners can't change their state before the parent, however the parent's state is often updated to offline before the child's state
                                 //eg. launches a session which updated state to busy twice before setting to available will cause the sub scanners to never get their status set to disconnected since its parents were not available, hence the status of sub scanners would stuck as available
-                                if (ScannnerWithActivity != null && ScannnerWithActivity.Scanner.BluetoothState == NGScannerCommunication.eBluetoothState.Enabled)
+                                if (ScannerWithActivity != null && ScannerWithActivity.Scanner.BluetoothState == NGScannerCommunication.eBluetoothState.Enabled)
                                 {
                                     // The scanner counts as finished when its message is exactly
                                     // "Available" after trimming, or when it contains "COMPLETE"
                                     // in any case, for example "Upload complete".
-                                    if (ScannnerWithActivity.ActionMessage.Trim() == "Available" || ScannnerWithActivity.ActionMessage.ToUpper().Contains("COMPLETE"))
+                                    if (ScannerWithActivity.ActionMessage.Trim() == "Available" || ScannerWithActivity.ActionMessage.ToUpper().Contains("COMPLETE"))
                                     {
                                         for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                                         {
@@ -124,7 +124,7 @@ namespace NGDiscoveredScannerListContent
                                             // shows "Temporarily Unavailable", and it is still
                                             // flagged as being held by a parent reset to defaults.
                                             // Other children keep their state.
-                                            if (FindScannerDataBINDER.OnlineScannerList[i].ParentScannerID == ScannnerWithActivity.Scanner.Id
+                                            if (FindScannerDataBINDER.OnlineScannerList[i].ParentScannerID == ScannerWithActivity.Scanner.Id
                                                 && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Contains("Temporarily Unavailable") && FindScannerDataBINDER.OnlineScannerList[i].IsChildSettoDefault)
                                             {
                                                 FindScannerDataBINDER.OnlineScannerList[i].ActionMessage = "Disconnected";
@@ -144,9 +144,9 @@ namespace NGDiscoveredScannerListContent
 
                                 //otherwise (parent case (no buds), chidren case(buds),
                                 //need + accessories (if they don't say any of these things then dont set to available)
-                                if (ScannnerWithActivity != null && ScannnerWithActivity.ParentScannerID <= 0 && (ScannnerWithActivity.ActionMessage.Trim() == "Available" || ScannnerWithActivity.ActionMessage.ToUpper().Contains("COMPLETE")))
+                                if (ScannerWithActivity != null && ScannerWithActivity.ParentScannerID <= 0 && (ScannerWithActivity.ActionMessage.Trim() == "Available" || ScannerWithActivity.ActionMessage.ToUpper().Contains("COMPLETE")))
                                 {
-                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannnerWithActivity);
+                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannerWithActivity);
 
                                     for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                                     {
@@ -160,7 +160,7 @@ namespace NGDiscoveredScannerListContent
                                                 // root family instead of the parent Id. It can
                                                 // therefore reach grandchildren and siblings of the
                                                 // root.
-                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannnerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Contains("Temporarily Unavailable") && FindScannerDataBINDER.OnlineScannerList[i].IsChildSettoDefault)
+                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Contains("Temporarily Unavailable") && FindScannerDataBINDER.OnlineScannerList[i].IsChildSettoDefault)
                                                 {
                                                     FindScannerDataBINDER.OnlineScannerList[i].ActionMessage = "Disconnected";
                                                     FindScannerDataBINDER.OnlineScannerList[i].IsTemporarilyUnavailable = false;
@@ -184,8 +184,8 @@ namespace NGDiscoveredScannerListContent
                         switch (NewActivity)
                         {
                             case "Available":
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
-                                if (ScannnerWithActivity != null)
+                                ScannerWithActivity.CurrentActivity = NewActivity;
+                                if (ScannerWithActivity != null)
                                 {
                                     // This is set true before the loop, but any family member that
                                     // is excluded below sets it back to false. Once false, later
@@ -193,13 +193,13 @@ namespace NGDiscoveredScannerListContent
                                     RefreshRequired = true;
 
                                     //bottom up (erroring case, also special case when all child scanners are all available but parent remains busy)
-                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannnerWithActivity);
+                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannerWithActivity);
                                     for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                                     {
                                         NGSolutionGlobals.ScannerEx RootScanner = GetRootScanner(FindScannerDataBINDER.OnlineScannerList[i]);
                                         if (RootScanner != null && RootScannerWithActivity != null)
                                         {
-                                            if (RootScanner.Model == RootScannerWithActivity.Model && RootScanner.SerialNumber == RootScannerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannnerWithActivity.SerialNumber)
+                                            if (RootScanner.Model == RootScannerWithActivity.Model && RootScanner.SerialNumber == RootScannerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannerWithActivity.SerialNumber)
                                             {
                                                 // Members still held by a reset to defaults, or
                                                 // still uploading config, are not released. Both
@@ -242,12 +242,12 @@ namespace NGDiscoveredScannerListContent
                             // branch, members flagged IsChildSettoDefault are released as well,
                             // and a refresh is always requested.
                             case "Disconnected":
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
-                                if (ScannnerWithActivity != null)
+                                ScannerWithActivity.CurrentActivity = NewActivity;
+                                if (ScannerWithActivity != null)
                                 {
 
                                     //bottom up (chains effect immediate parent only (one level change) and no further)
-                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannnerWithActivity);
+                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannerWithActivity);
                                     for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                                     {
                                         NGSolutionGlobals.ScannerEx RootScanner = GetRootScanner(FindScannerDataBINDER.OnlineScannerList[i]);
@@ -255,7 +255,7 @@ namespace NGDiscoveredScannerListContent
                                         {
                                             if (RootScanner.Model == RootScannerWithActivity.Model && RootScanner.SerialNumber == RootScannerWithActivity.SerialNumber)
                                             {
-                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannnerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
+                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
                                                 {
                                                     FindScannerDataBINDER.OnlineScannerList[i].IsTemporarilyUnavailable = false;
 
@@ -283,11 +283,11 @@ namespace NGDiscoveredScannerListContent
                             // unavailable. Members that are uploading config are the only
                             // exception.
                             case "Rebooting":
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
-                                if (ScannnerWithActivity != null)
+                                ScannerWithActivity.CurrentActivity = NewActivity;
+                                if (ScannerWithActivity != null)
                                 {
                                     //top down
-                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannnerWithActivity);
+                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannerWithActivity);
                                     for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                                     {
                                         NGSolutionGlobals.ScannerEx RootScanner = GetRootScanner(FindScannerDataBINDER.OnlineScannerList[i]);
@@ -295,7 +295,7 @@ namespace NGDiscoveredScannerListContent
                                         {
                                             if (RootScanner.Model == RootScannerWithActivity.Model && RootScanner.SerialNumber == RootScannerWithActivity.SerialNumber)
                                             {
-                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannnerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
+                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
                                                 {
                                                     FindScannerDataBINDER.OnlineScannerList[i].IsTemporarilyUnavailable = true;
 
@@ -324,11 +324,11 @@ namespace NGDiscoveredScannerListContent
                         switch (NewActivity)
                         {
                             case "Busy":
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
-                                if (ScannnerWithActivity != null)
+                                ScannerWithActivity.CurrentActivity = NewActivity;
+                                if (ScannerWithActivity != null)
                                 {
                                     //top down
-                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannnerWithActivity);
+                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannerWithActivity);
                                     for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                                     {
                                         NGSolutionGlobals.ScannerEx RootScanner = GetRootScanner(FindScannerDataBINDER.OnlineScannerList[i]);
@@ -336,7 +336,7 @@ namespace NGDiscoveredScannerListContent
                                         {
                                             if (RootScanner.Model == RootScannerWithActivity.Model && RootScanner.SerialNumber == RootScannerWithActivity.SerialNumber)
                                             {
-                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannnerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
+                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
                                                 {
                                                     FindScannerDataBINDER.OnlineScannerList[i].IsTemporarilyUnavailable = true;
 
@@ -357,11 +357,11 @@ namespace NGDiscoveredScannerListContent
                                 break;
 
                             case "Discovered":
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
-                                if (ScannnerWithActivity != null)
+                                ScannerWithActivity.CurrentActivity = NewActivity;
+                                if (ScannerWithActivity != null)
                                 {
                                     //bottom up (chains effect immediate parent only (one level change) and no further)
-                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannnerWithActivity);
+                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannerWithActivity);
                                     for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                                     {
                                         NGSolutionGlobals.ScannerEx RootScanner = GetRootScanner(FindScannerDataBINDER.OnlineScannerList[i]);
@@ -369,7 +369,7 @@ namespace NGDiscoveredScannerListContent
                                         {
                                             if (RootScanner.Model == RootScannerWithActivity.Model && RootScanner.SerialNumber == RootScannerWithActivity.SerialNumber)
                                             {
-                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannnerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
+                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
                                                 {
                                                     FindScannerDataBINDER.OnlineScannerList[i].IsTemporarilyUnavailable = false;
                                                     if (FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Upload complete")
@@ -390,11 +390,11 @@ namespace NGDiscoveredScannerListContent
                                 break;
 
                             case "Error":
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
+                                ScannerWithActivity.CurrentActivity = NewActivity;
                                 //cascade updates to children
-                                if (ScannnerWithActivity != null)
+                                if (ScannerWithActivity != null)
                                 {
-                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannnerWithActivity);
+                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannerWithActivity);
                                     for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                                     {
                                         NGSolutionGlobals.ScannerEx RootScanner = GetRootScanner(FindScannerDataBINDER.OnlineScannerList[i]);
@@ -402,7 +402,7 @@ namespace NGDiscoveredScannerListContent
                                         {
                                             if (RootScanner.Model == RootScannerWithActivity.Model && RootScanner.SerialNumber == RootScannerWithActivity.SerialNumber)
                                             {
-                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannnerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
+                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
                                                 {
                                                     FindScannerDataBINDER.OnlineScannerList[i].IsTemporarilyUnavailable = false;
                                                     if (FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Upload complete")
@@ -439,12 +439,12 @@ namespace NGDiscoveredScannerListContent
                             //solution - cascade updates from the bottom up upto last select parent
                             //solution - cascade updates to children of root scanner if no longer available
                             case "Busy":
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
+                                ScannerWithActivity.CurrentActivity = NewActivity;
                                 //cascaded downwards
-                                if (ScannnerWithActivity != null)
+                                if (ScannerWithActivity != null)
                                 {
                                     //update child scanners lower in the tree, don't overwrite the parent that was explicitly updated below
-                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannnerWithActivity);
+                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannerWithActivity);
 
                                     for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                                     {
@@ -453,7 +453,7 @@ namespace NGDiscoveredScannerListContent
                                         {
                                             if (RootScanner.Model == RootScannerWithActivity.Model && RootScanner.SerialNumber == RootScannerWithActivity.SerialNumber)
                                             {
-                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannnerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
+                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
                                                 {
                                                     FindScannerDataBINDER.OnlineScannerList[i].IsTemporarilyUnavailable = true;
                                                     FindScannerDataBINDER.OnlineScannerList[i].ActionMessage = "Temporarily Unavailable";
@@ -477,16 +477,16 @@ namespace NGDiscoveredScannerListContent
                                 // delay. It controls only how this scanner is shown and is not
                                 // returned.
                                 bool IsFamilyRebooting = false;
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
+                                ScannerWithActivity.CurrentActivity = NewActivity;
 
                                 //cascade Disconnected from parent to children
 
                                 //disconnect overwrites temporarily available, but if the scanner is rebooting or completing a reset to defaults it will stay temporarily unavailable
 
-                                if (ScannnerWithActivity != null)
+                                if (ScannerWithActivity != null)
                                 {
                                     //update child scanners lower in the tree, don't overwrite the parent that was explicitly updated below
-                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannnerWithActivity);
+                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannerWithActivity);
                                     // The loop only reads the family and does not change any
                                     // member. Every member is inspected, including the scanner
                                     // that reported the change.
@@ -516,14 +516,14 @@ namespace NGDiscoveredScannerListContent
                                     {
                                         // No family member is mid-reboot or mid-reset, so the
                                         // disconnect is shown as it is.
-                                        ScannnerWithActivity.IsTemporarilyUnavailable = false;
-                                        ScannnerWithActivity.ActionMessage = "Disconnected";
+                                        ScannerWithActivity.IsTemporarilyUnavailable = false;
+                                        ScannerWithActivity.ActionMessage = "Disconnected";
 
-                                        ScannnerWithActivity.ShowActionCancel = Visibility.Hidden;
-                                        ScannnerWithActivity.ShowActionError = Visibility.Hidden;
-                                        ScannnerWithActivity.ShowActionProgress = Visibility.Hidden;
+                                        ScannerWithActivity.ShowActionCancel = Visibility.Hidden;
+                                        ScannerWithActivity.ShowActionError = Visibility.Hidden;
+                                        ScannerWithActivity.ShowActionProgress = Visibility.Hidden;
 
-                                        ScannnerWithActivity.CurrentActivity = "Disconnected";
+                                        ScannerWithActivity.CurrentActivity = "Disconnected";
                                     }
                                     else
                                     {
@@ -531,25 +531,25 @@ namespace NGDiscoveredScannerListContent
                                         // even though the message shows "Temporarily Unavailable".
                                         // The internal state and the shown text differ on purpose
                                         // until the reboot or reset finishes.
-                                        ScannnerWithActivity.IsTemporarilyUnavailable = true;
-                                        ScannnerWithActivity.ActionMessage = "Temporarily Unavailable";
-                                        ScannnerWithActivity.ShowActionError = Visibility.Hidden;
-                                        ScannnerWithActivity.ShowActionCancel = Visibility.Hidden;
-                                        ScannnerWithActivity.ShowActionProgress = Visibility.Hidden;
+                                        ScannerWithActivity.IsTemporarilyUnavailable = true;
+                                        ScannerWithActivity.ActionMessage = "Temporarily Unavailable";
+                                        ScannerWithActivity.ShowActionError = Visibility.Hidden;
+                                        ScannerWithActivity.ShowActionCancel = Visibility.Hidden;
+                                        ScannerWithActivity.ShowActionProgress = Visibility.Hidden;
                                     }
                                 }
 
                                 break;
 
                             case "Discovered":
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
+                                ScannerWithActivity.CurrentActivity = NewActivity;
                                 break;
 
                             // Only this scanner becomes Available here. The rest of the family is
                             // not released from this transition.
                             case "Available":
-                                ScannnerWithActivity.ActionMessage = "Available";
-                                ScannnerWithActivity.CurrentActivity = "Available";
+                                ScannerWithActivity.ActionMessage = "Available";
+                                ScannerWithActivity.CurrentActivity = "Available";
                                 break;
                         }
                         break;
@@ -563,16 +563,16 @@ namespace NGDiscoveredScannerListContent
                             case "Busy":
                                 // Only the state is recorded; the shown message and the rest of
                                 // the family are left unchanged.
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
+                                ScannerWithActivity.CurrentActivity = NewActivity;
                                 break;
                             case "Discovered":
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
+                                ScannerWithActivity.CurrentActivity = NewActivity;
 
 
                                 //cascade up bottom to top
-                                if (ScannnerWithActivity != null)
+                                if (ScannerWithActivity != null)
                                 {
-                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannnerWithActivity);
+                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannerWithActivity);
                                     for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                                     {
                                         NGSolutionGlobals.ScannerEx RootScanner = GetRootScanner(FindScannerDataBINDER.OnlineScannerList[i]);
@@ -587,13 +587,13 @@ namespace NGDiscoveredScannerListContent
                                                 // unavailable instead of free.
                                                 if (FindScannerDataBINDER.OnlineScannerList[i].IsBusy || FindScannerDataBINDER.OnlineScannerList[i].IsRebooting)
                                                 {
-                                                    ScannnerWithActivity.IsTemporarilyUnavailable = true;
-                                                    ScannnerWithActivity.ActionMessage = "Temporarily Unavailable";
-                                                    ScannnerWithActivity.ShowActionCancel = Visibility.Hidden;
-                                                    ScannnerWithActivity.ShowActionError = Visibility.Hidden;
-                                                    ScannnerWithActivity.ShowActionProgress = Visibility.Hidden;
+                                                    ScannerWithActivity.IsTemporarilyUnavailable = true;
+                                                    ScannerWithActivity.ActionMessage = "Temporarily Unavailable";
+                                                    ScannerWithActivity.ShowActionCancel = Visibility.Hidden;
+                                                    ScannerWithActivity.ShowActionError = Visibility.Hidden;
+                                                    ScannerWithActivity.ShowActionProgress = Visibility.Hidden;
 
-                                                    ScannnerWithActivity.CurrentActivity = "Unavailable";
+                                                    ScannerWithActivity.CurrentActivity = "Unavailable";
                                                 }
                                             }
                                         }
@@ -612,12 +612,12 @@ namespace NGDiscoveredScannerListContent
                         switch (NewActivity)
                         {
                             case "Busy":
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
+                                ScannerWithActivity.CurrentActivity = NewActivity;
 
                                 //cascade down
-                                if (ScannnerWithActivity != null)
+                                if (ScannerWithActivity != null)
                                 {
-                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannnerWithActivity);
+                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannerWithActivity);
                                     for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                                     {
                                         NGSolutionGlobals.ScannerEx RootScanner = GetRootScanner(FindScannerDataBINDER.OnlineScannerList[i]);
@@ -625,7 +625,7 @@ namespace NGDiscoveredScannerListContent
                                         {
                                             if (RootScanner.Model == RootScannerWithActivity.Model && RootScanner.SerialNumber == RootScannerWithActivity.SerialNumber)
                                             {
-                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannnerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
+                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
                                                 {
                                                     FindScannerDataBINDER.OnlineScannerList[i].IsTemporarilyUnavailable = true;
                                                     FindScannerDataBINDER.OnlineScannerList[i].ActionMessage = "Temporarily Unavailable";
@@ -652,11 +652,11 @@ namespace NGDiscoveredScannerListContent
                         switch (NewActivity)
                         {
                             case "Busy":
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
-                                if (ScannnerWithActivity != null)
+                                ScannerWithActivity.CurrentActivity = NewActivity;
+                                if (ScannerWithActivity != null)
                                 {
                                     //top down
-                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannnerWithActivity);
+                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannerWithActivity);
                                     for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                                     {
                                         NGSolutionGlobals.ScannerEx RootScanner = GetRootScanner(FindScannerDataBINDER.OnlineScannerList[i]);
@@ -664,7 +664,7 @@ namespace NGDiscoveredScannerListContent
                                         {
                                             if (RootScanner.Model == RootScannerWithActivity.Model && RootScanner.SerialNumber == RootScannerWithActivity.SerialNumber)
                                             {
-                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannnerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
+                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
                                                 {
                                                     FindScannerDataBINDER.OnlineScannerList[i].IsTemporarilyUnavailable = true;
                                                     FindScannerDataBINDER.OnlineScannerList[i].ActionMessage = "Temporarily Unavailable";
@@ -685,13 +685,13 @@ namespace NGDiscoveredScannerListContent
                             // The other indicators are left untouched, so an error indicator may
                             // remain visible next to "Temporarily Unavailable".
                             case "Unavailable":
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
-                                ScannnerWithActivity.ActionMessage = "Temporarily Unavailable";
-                                ScannnerWithActivity.IsTemporarilyUnavailable = true;
+                                ScannerWithActivity.CurrentActivity = NewActivity;
+                                ScannerWithActivity.ActionMessage = "Temporarily Unavailable";
+                                ScannerWithActivity.IsTemporarilyUnavailable = true;
                                 break;
 
                             case "Disconnected":
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
+                                ScannerWithActivity.CurrentActivity = NewActivity;
                                 break;
                         }
                         break;
@@ -700,9 +700,9 @@ namespace NGDiscoveredScannerListContent
                     // ignored. The scanner's own CurrentActivity is not changed; only the other
                     // members of the family are.
                     case "RebootingToDefaults":
-                        if (ScannnerWithActivity != null)
+                        if (ScannerWithActivity != null)
                         {
-                            NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannnerWithActivity);
+                            NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannerWithActivity);
 
                             //set all child scanners to unavailable
                             for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
@@ -714,7 +714,7 @@ namespace NGDiscoveredScannerListContent
                                     {
                                         // Members that are uploading config are skipped and keep
                                         // their flags from before the reset.
-                                        if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannnerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
+                                        if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
                                         {
                                             FindScannerDataBINDER.OnlineScannerList[i].IsTemporarilyUnavailable = true;
                                             FindScannerDataBINDER.OnlineScannerList[i].ActionMessage = "Temporarily Unavailable";
@@ -728,11 +728,11 @@ namespace NGDiscoveredScannerListContent
                                             //only mark child scanners to become avaialble of this scanner is not a child and thus has no children of its own
                                             //eg. its a parent
                                             //also pass in the reboot to defaults delay
-                                            if (ScannnerWithActivity.ParentScannerID <= 0)
+                                            if (ScannerWithActivity.ParentScannerID <= 0)
                                             {
                                                 FindScannerDataBINDER.OnlineScannerList[i].IsChildSettoDefault = true;
                                                 //keep quiet for a while
-                                                FindScannerDataBINDER.OnlineScannerList[i].DelayTimerHasCode = ScannnerWithActivity.DelayTimerHasCode;
+                                                FindScannerDataBINDER.OnlineScannerList[i].DelayTimerHashCode = ScannerWithActivity.DelayTimerHashCode;
                                             }
                                         }
                                     }
@@ -747,21 +747,21 @@ namespace NGDiscoveredScannerListContent
                     // listed, or its message still contains "Resetting", the child stays as it is.
                     case "ChildRebootedAfterDefaults":
                         //the child becomes available again once its parent is no longer resetting
-                        if (ScannnerWithActivity != null)
+                        if (ScannerWithActivity != null)
                         {
                             for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                             {
                                 // The match is on Scanner.Id against this child's ParentScannerID.
                                 // The "Resetting" check is case-sensitive and matches anywhere in
                                 // the parent's message.
-                                if (FindScannerDataBINDER.OnlineScannerList[i].Scanner.Id == ScannnerWithActivity.ParentScannerID && !FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Contains("Resetting"))
+                                if (FindScannerDataBINDER.OnlineScannerList[i].Scanner.Id == ScannerWithActivity.ParentScannerID && !FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Contains("Resetting"))
                                 {
-                                    ScannnerWithActivity.IsChildSettoDefault = false;
-                                    ScannnerWithActivity.IsTemporarilyUnavailable = false;
-                                    ScannnerWithActivity.ActionMessage = "Available";
-                                    ScannnerWithActivity.ShowActionError = Visibility.Hidden;
-                                    ScannnerWithActivity.ShowActionProgress = Visibility.Hidden;
-                                    ScannnerWithActivity.CurrentActivity = "Available";
+                                    ScannerWithActivity.IsChildSettoDefault = false;
+                                    ScannerWithActivity.IsTemporarilyUnavailable = false;
+                                    ScannerWithActivity.ActionMessage = "Available";
+                                    ScannerWithActivity.ShowActionError = Visibility.Hidden;
+                                    ScannerWithActivity.ShowActionProgress = Visibility.Hidden;
+                                    ScannerWithActivity.CurrentActivity = "Available";
                                 }
                             }
                         }
@@ -774,11 +774,11 @@ namespace NGDiscoveredScannerListContent
                         switch (NewActivity)
                         {
                             case "Discovered":
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
+                                ScannerWithActivity.CurrentActivity = NewActivity;
                                 //cascade up bottom to top
-                                if (ScannnerWithActivity != null)
+                                if (ScannerWithActivity != null)
                                 {
-                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannnerWithActivity);
+                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannerWithActivity);
                                     for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                                     {
                                         NGSolutionGlobals.ScannerEx RootScanner = GetRootScanner(FindScannerDataBINDER.OnlineScannerList[i]);
@@ -793,12 +793,12 @@ namespace NGDiscoveredScannerListContent
                                                 // result is the same each time.
                                                 if (RootScanner.IsBusy || RootScanner.IsRebooting)
                                                 {
-                                                    ScannnerWithActivity.IsTemporarilyUnavailable = true;
-                                                    ScannnerWithActivity.ActionMessage = "Temporarily Unavailable";
-                                                    ScannnerWithActivity.ShowActionCancel = Visibility.Hidden;
-                                                    ScannnerWithActivity.ShowActionError = Visibility.Hidden;
-                                                    ScannnerWithActivity.ShowActionProgress = Visibility.Hidden;
-                                                    ScannnerWithActivity.CurrentActivity = "Unavailable";
+                                                    ScannerWithActivity.IsTemporarilyUnavailable = true;
+                                                    ScannerWithActivity.ActionMessage = "Temporarily Unavailable";
+                                                    ScannerWithActivity.ShowActionCancel = Visibility.Hidden;
+                                                    ScannerWithActivity.ShowActionError = Visibility.Hidden;
+                                                    ScannerWithActivity.ShowActionProgress = Visibility.Hidden;
+                                                    ScannerWithActivity.CurrentActivity = "Unavailable";
                                                 }
                                             }
                                         }
@@ -810,11 +810,11 @@ namespace NGDiscoveredScannerListContent
                             // This is the same as the other Busy cascades. Every other family
                             // member that is not uploading config becomes temporarily unavailable.
                             case "Busy":
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
-                                if (ScannnerWithActivity != null)
+                                ScannerWithActivity.CurrentActivity = NewActivity;
+                                if (ScannerWithActivity != null)
                                 {
                                     //bottom up
-                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannnerWithActivity);
+                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannerWithActivity);
                                     for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                                     {
                                         NGSolutionGlobals.ScannerEx RootScanner = GetRootScanner(FindScannerDataBINDER.OnlineScannerList[i]);
@@ -822,7 +822,7 @@ namespace NGDiscoveredScannerListContent
                                         {
                                             if (RootScanner.Model == RootScannerWithActivity.Model && RootScanner.SerialNumber == RootScannerWithActivity.SerialNumber)
                                             {
-                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannnerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
+                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
                                                 {
                                                     FindScannerDataBINDER.OnlineScannerList[i].IsTemporarilyUnavailable = true;
                                                     FindScannerDataBINDER.OnlineScannerList[i].ActionMessage = "Temporarily Unavailable";
@@ -845,11 +845,11 @@ namespace NGDiscoveredScannerListContent
                             // too. After that, the Disconnected and timeout branches no longer act
                             // on them.
                             case "Error":
-                                ScannnerWithActivity.CurrentActivity = NewActivity;
-                                if (ScannnerWithActivity != null)
+                                ScannerWithActivity.CurrentActivity = NewActivity;
+                                if (ScannerWithActivity != null)
                                 {
                                     //bottom up
-                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannnerWithActivity);
+                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannerWithActivity);
                                     for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                                     {
                                         NGSolutionGlobals.ScannerEx RootScanner = GetRootScanner(FindScannerDataBINDER.OnlineScannerList[i]);
@@ -857,7 +857,7 @@ namespace NGDiscoveredScannerListContent
                                         {
                                             if (RootScanner.Model == RootScannerWithActivity.Model && RootScanner.SerialNumber == RootScannerWithActivity.SerialNumber)
                                             {
-                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannnerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
+                                                if (FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Uploading config:")
                                                 {
                                                     FindScannerDataBINDER.OnlineScannerList[i].IsTemporarilyUnavailable = false;
                                                     if (FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Trim() != "Upload complete")
@@ -892,9 +892,9 @@ namespace NGDiscoveredScannerListContent
                             // temporarily unavailable for another reason are left alone.
                             case "UpdateChildAfterTimeout":
                                 //update child scanners if we can no longer communicate with parent
-                                if (ScannnerWithActivity != null)
+                                if (ScannerWithActivity != null)
                                 {
-                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannnerWithActivity);
+                                    NGSolutionGlobals.ScannerEx RootScannerWithActivity = GetRootScanner(ScannerWithActivity);
                                     for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                                     {
                                         NGSolutionGlobals.ScannerEx RootScanner = GetRootScanner(FindScannerDataBINDER.OnlineScannerList[i]);
@@ -904,7 +904,7 @@ namespace NGDiscoveredScannerListContent
                                             // not the scanner itself, shown as "Temporarily
                                             // Unavailable", and flagged IsChildSettoDefault.
                                             if (RootScanner.Model == RootScannerWithActivity.Model && RootScanner.SerialNumber == RootScannerWithActivity.SerialNumber
-                                                && FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannnerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Contains("Temporarily Unavailable")
+                                                && FindScannerDataBINDER.OnlineScannerList[i].SerialNumber != ScannerWithActivity.SerialNumber && FindScannerDataBINDER.OnlineScannerList[i].ActionMessage.Contains("Temporarily Unavailable")
                                                 && FindScannerDataBINDER.OnlineScannerList[i].IsChildSettoDefault)
                                             {
                                                 FindScannerDataBINDER.OnlineScannerList[i].ActionMessage = "Disconnected";

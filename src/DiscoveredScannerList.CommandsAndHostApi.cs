@@ -29,7 +29,7 @@ namespace NGDiscoveredScannerListContent
     {
         #region Events
 
-        private delegate void OnUpdateUIAfterSettoDefauls();
+        private delegate void OnUpdateUIAfterSettoDefault();
         private delegate void OnRefreshRequest();
 
         private delegate void OnNoScannersFound();

@@ -183,13 +183,13 @@ namespace NGDiscoveredScannerListContent
         /// number and model only, so every matching row is updated and the loop does not stop at
         /// the first one. Unlike the other handlers, this method takes no lock.
         /// </summary>
-        private void UpdateScannerAfterSetToDefault(String SerailNumber, string Model)
+        private void UpdateScannerAfterSetToDefault(String SerialNumber, string Model)
         {
             bool refresh = false;
 
             for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
             {
-                if (SerailNumber == FindScannerDataBINDER.OnlineScannerList[i].SerialNumber && Model == FindScannerDataBINDER.OnlineScannerList[i].Model)
+                if (SerialNumber == FindScannerDataBINDER.OnlineScannerList[i].SerialNumber && Model == FindScannerDataBINDER.OnlineScannerList[i].Model)
                 {
                     // Either marker counts as an active reset. The message is set when the reset
                     // starts, and the activity value is checked as well.
@@ -207,7 +207,7 @@ namespace NGDiscoveredScannerListContent
                         FindScannerDataBINDER.OnlineScannerList[i].ShowActionCompleteIndicator = Visibility.Visible;
                         // Rebuilds the cascaded tree on the UI thread so the reset scanner shows
                         // in its new place.
-                        this.Dispatcher.Invoke(DispatcherPriority.Send, (OnUpdateUIAfterSettoDefauls)UpdateUIAfterSettoDefault);
+                        this.Dispatcher.Invoke(DispatcherPriority.Send, (OnUpdateUIAfterSettoDefault)UpdateUIAfterSettoDefault);
                         FindScannerDataBINDER.RefreshScanner(FindScannerDataBINDER.OnlineScannerList[i].Scanner);
                         ApplicationManager.GetManager().SetRSMScannerStateAsync(FindScannerDataBINDER.OnlineScannerList[i].Scanner, GlobalEnumerations.RSMScannerStates.Ready, 500);
                     }
@@ -230,10 +230,10 @@ namespace NGDiscoveredScannerListContent
         }
 
         /// <summary>
-        /// Runs when a scanner's delay timer expires. Hash must equal the row's DelayTimerHasCode,
+        /// Runs when a scanner's delay timer expires. Hash must equal the row's DelayTimerHashCode,
         /// so a timer from an earlier action does not act on the current one.
         /// </summary>
-        private void FindScannerDataBINDER_ScanerDelayTimeout(String SerailNumber, string Model, int Hash)
+        private void FindScannerDataBINDER_ScannerDelayTimeout(String SerialNumber, string Model, int Hash)
         {
             lock (dataObjTimeDelay)
             {
@@ -241,7 +241,7 @@ namespace NGDiscoveredScannerListContent
 
                 for (int i = 0; i < FindScannerDataBINDER.OnlineScannerList.Count; i++)
                 {
-                    if (SerailNumber == FindScannerDataBINDER.OnlineScannerList[i].SerialNumber && Model == FindScannerDataBINDER.OnlineScannerList[i].Model && Hash == FindScannerDataBINDER.OnlineScannerList[i].DelayTimerHasCode)
+                    if (SerialNumber == FindScannerDataBINDER.OnlineScannerList[i].SerialNumber && Model == FindScannerDataBINDER.OnlineScannerList[i].Model && Hash == FindScannerDataBINDER.OnlineScannerList[i].DelayTimerHashCode)
                     {
                         // A scanner that was resetting and did not come back in time is marked
                         // Disconnected with an Error status. Any other match only refreshes its
@@ -275,7 +275,7 @@ namespace NGDiscoveredScannerListContent
                 {
                     this.Dispatcher.Invoke(DispatcherPriority.Send, (OnRefreshRequest)refreshScannerList);
                 }
-                FindScannerDataBINDER.RemoveScanner(new RSMScanner(SerailNumber, Model, null));
+                FindScannerDataBINDER.RemoveScanner(new RSMScanner(SerialNumber, Model, null));
                 this.Dispatcher.Invoke(DispatcherPriority.Send, (OnApplyfilters)ucFilter_ApplyFilter);
             }
         }

@@ -117,7 +117,7 @@ namespace NGDiscoveredScannerListContent
         /// removes it from the online list, then reapplies the filters. Everything runs under
         /// dataObj so discovery handlers cannot change the list meanwhile.
         /// </summary>
-        void FindScannerDataBINDER_ScanerRebootTimeout(string SerailNumber, string Model)
+        void FindScannerDataBINDER_ScannerRebootTimeout(string SerialNumber, string Model)
         {
             lock (dataObj)
             {
@@ -126,7 +126,7 @@ namespace NGDiscoveredScannerListContent
                 {
                     // Matching here is exact, with no trimming, unlike the other lookups in this
                     // control.
-                    if (SerailNumber == FindScannerDataBINDER.OnlineScannerList[i].SerialNumber && Model == FindScannerDataBINDER.OnlineScannerList[i].Model)
+                    if (SerialNumber == FindScannerDataBINDER.OnlineScannerList[i].SerialNumber && Model == FindScannerDataBINDER.OnlineScannerList[i].Model)
                     {
                         // Only a scanner that was resetting is relabelled as disconnected; other
                         // action messages are kept as they were.
@@ -148,7 +148,7 @@ namespace NGDiscoveredScannerListContent
                 }
                 // A bare RSMScanner built from the serial and model identifies the entry for
                 // RemoveScanner; it is removed whether or not a match was found above.
-                FindScannerDataBINDER.RemoveScanner(new RSMScanner(SerailNumber, Model, null));
+                FindScannerDataBINDER.RemoveScanner(new RSMScanner(SerialNumber, Model, null));
                
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, new OnApplyfilters(ucFilter_ApplyFilter));
             }
@@ -399,7 +399,7 @@ namespace NGDiscoveredScannerListContent
                                             FindScannerDataBINDER.OnlineScannerList[i].UserState = Guid.NewGuid();
                                             // The upload itself is not sent here. It starts when
                                             // this timer fires, in
-                                            // FindScannerDataBINDER_ScanerConfigureAsyncTimeout,
+                                            // FindScannerDataBINDER_ScannerConfigureAsyncTimeout,
                                             // which lets the status change show first.
                                             FindScannerDataBINDER.OnlineScannerList[i].StartConfigureAsyncTimer();
                                         }
@@ -434,7 +434,7 @@ namespace NGDiscoveredScannerListContent
         /// scanner's UserState tag and the current FileName, so a FileName changed since selection
         /// is the one uploaded.
         /// </summary>
-        void FindScannerDataBINDER_ScanerConfigureAsyncTimeout(ScannerEx scanner)
+        void FindScannerDataBINDER_ScannerConfigureAsyncTimeout(ScannerEx scanner)
         {            
             ApplicationManager.GetManager().RSMControl.ConfigureScannersAsync(scanner.UserState, scanner.Scanner, FileName);
             RecordActivity("Loading configuration", scanner.Scanner.Clone());

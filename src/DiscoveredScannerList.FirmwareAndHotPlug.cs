@@ -44,7 +44,7 @@ namespace NGDiscoveredScannerListContent
             }
         }
 
-        private void ShowInvalidConfiguratinError(String filename)
+        private void ShowInvalidConfigurationError(String filename)
         {
             string[] parts;
             string FileName = string.Empty;
@@ -247,7 +247,7 @@ namespace NGDiscoveredScannerListContent
         /// Called when the per-scanner timer started by the update button expires; it sends the
         /// actual firmware request tagged with the row's UserState.
         /// </summary>
-        private void FindScannerDataBINDER_ScanerFirmwareUpdateAsyncTimeout(ScannerEx scanner)
+        private void FindScannerDataBINDER_ScannerFirmwareUpdateAsyncTimeout(ScannerEx scanner)
         {
             ApplicationManager.GetManager().RSMControl.UpdateScannerFirmwareAsync(scanner.UserState, scanner.Scanner, FirmwareBundle.FirmwareFileUri);
             RecordActivity("Update firmware", scanner.Scanner.Clone());

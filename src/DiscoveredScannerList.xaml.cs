@@ -72,7 +72,7 @@ namespace NGDiscoveredScannerListContent
         {
             InitializeComponent();
             GenerateEventHandlers();
-            InitiOfflineFilters();
+            InitOfflineFilters();
             ShowOfflineList();
         }
 
@@ -150,7 +150,7 @@ namespace NGDiscoveredScannerListContent
 
         #region Initialization
 
-        private void InitiOfflineFilters()
+        private void InitOfflineFilters()
         {
             ucFilterOffline.SwitchToOfflineMode();
         }
@@ -648,7 +648,7 @@ namespace NGDiscoveredScannerListContent
         }
         #endregion
 
-        #region Daynamic Scanner List
+        #region Dynamic Scanner List
         /// <summary>
         /// Starts fresh activity and inventory report sessions: all totals are zero, and start and
         /// end dates are the same moment.
@@ -756,10 +756,10 @@ namespace NGDiscoveredScannerListContent
             // marshalled onto the UI thread.
             FindScannerDataBINDER = new FindMultipleScannerData(ucOnlineList.treeView1.Dispatcher);
 
-            FindScannerDataBINDER.ScanerRebootTimeout += new FindMultipleScannerData.ScanerRebootTimeoutDelegate(FindScannerDataBINDER_ScanerRebootTimeout);
-            FindScannerDataBINDER.ScanerDelayTimeout += new FindMultipleScannerData.ScanerDelayTimeoutDelegate(FindScannerDataBINDER_ScanerDelayTimeout);
-            FindScannerDataBINDER.ScanerConfigureAsyncTimeout +=new FindMultipleScannerData.ScanerConfigureAsyncTimeoutDelegate(FindScannerDataBINDER_ScanerConfigureAsyncTimeout);
-            FindScannerDataBINDER.ScanerFirmwareUpdateAsyncTimeout +=new FindMultipleScannerData.ScanerFirmwareUpdateAsyncTimeoutDelegate(FindScannerDataBINDER_ScanerFirmwareUpdateAsyncTimeout);
+            FindScannerDataBINDER.ScannerRebootTimeout += new FindMultipleScannerData.ScannerRebootTimeoutDelegate(FindScannerDataBINDER_ScannerRebootTimeout);
+            FindScannerDataBINDER.ScannerDelayTimeout += new FindMultipleScannerData.ScannerDelayTimeoutDelegate(FindScannerDataBINDER_ScannerDelayTimeout);
+            FindScannerDataBINDER.ScannerConfigureAsyncTimeout +=new FindMultipleScannerData.ScannerConfigureAsyncTimeoutDelegate(FindScannerDataBINDER_ScannerConfigureAsyncTimeout);
+            FindScannerDataBINDER.ScannerFirmwareUpdateAsyncTimeout +=new FindMultipleScannerData.ScannerFirmwareUpdateAsyncTimeoutDelegate(FindScannerDataBINDER_ScannerFirmwareUpdateAsyncTimeout);
             
             FindScannerDataBINDER.OfflineScannerList.CollectionChanged += new NotifyCollectionChangedEventHandler(OfflineScannerList_CollectionChanged);
             FindScannerDataBINDER.OnlineScannerList.CollectionChanged += new NotifyCollectionChangedEventHandler(OnlineScannerList_CollectionChanged);

@@ -267,7 +267,7 @@ namespace NGDiscoveredScannerListContent
             this._refresh();
         }
 
-        private void cmnuSartFlashBeep_Click(object sender, RoutedEventArgs e)
+        private void cmnuStartFlashBeep_Click(object sender, RoutedEventArgs e)
         {
             this._flashBeep();
         }
