@@ -103,109 +103,107 @@ namespace NGDiscoveredScannerListContent
             // rows; ScannerFound, which already holds it, enters it again.
             lock (dataObj)
             {
+                bool updated = false;
+                //Find selected
+                _ScannerAction = GlobalEnumerations.FindScannerMode.Update;
+                for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
                 {
-                    bool updated = false;
-                    //Find selected
-                    _ScannerAction = GlobalEnumerations.FindScannerMode.Update;
-                    for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
+                    // A selected top-level scanner that another view has open blocks the whole
+                    // update: the dialog is shown and the method returns before any scanner in
+                    // the list is started.
+                    if (FindScannerDataBINDER.OnlineScannerList[index].ParentScannerID <= 0 && FindScannerDataBINDER.OnlineScannerList[index].IsSelected)
                     {
-                        // A selected top-level scanner that another view has open blocks the whole
-                        // update: the dialog is shown and the method returns before any scanner in
-                        // the list is started.
-                        if (FindScannerDataBINDER.OnlineScannerList[index].ParentScannerID <= 0 && FindScannerDataBINDER.OnlineScannerList[index].IsSelected)
+                        if (ApplicationManager.GetManager().IsSelectedInDataView(FindScannerDataBINDER.OnlineScannerList[index]) || ApplicationManager.GetManager().IsSelectedInStatsView(FindScannerDataBINDER.OnlineScannerList[index]))
                         {
-                            if (ApplicationManager.GetManager().IsSelectedInDataView(FindScannerDataBINDER.OnlineScannerList[index]) || ApplicationManager.GetManager().IsSelectedInStatsView(FindScannerDataBINDER.OnlineScannerList[index]))
-                            {
-                                ShowMessageDialog(GlobalEnumerations.MessageDialogType.ConfigurationDialogOpen, FindScannerDataBINDER.OnlineScannerList[index]);
-                                return;
-                            }
+                            ShowMessageDialog(GlobalEnumerations.MessageDialogType.ConfigurationDialogOpen, FindScannerDataBINDER.OnlineScannerList[index]);
+                            return;
                         }
-                        // A selected child scanner is checked through its root, since the data and
-                        // stats views hold the root rather than the child.
-                        if (FindScannerDataBINDER.OnlineScannerList[index].ParentScannerID > 0 && FindScannerDataBINDER.OnlineScannerList[index].IsSelected)
-                        {
-                            if (ApplicationManager.GetManager().IsSelectedInDataView(GetRootScanner(FindScannerDataBINDER.OnlineScannerList[index])) || ApplicationManager.GetManager().IsSelectedInStatsView(GetRootScanner(FindScannerDataBINDER.OnlineScannerList[index])))
-                            {                               
-                                ShowMessageDialog(GlobalEnumerations.MessageDialogType.ConfigurationDialogOpen, FindScannerDataBINDER.OnlineScannerList[index]);
-                                return;                                
-                            }
+                    }
+                    // A selected child scanner is checked through its root, since the data and
+                    // stats views hold the root rather than the child.
+                    if (FindScannerDataBINDER.OnlineScannerList[index].ParentScannerID > 0 && FindScannerDataBINDER.OnlineScannerList[index].IsSelected)
+                    {
+                        if (ApplicationManager.GetManager().IsSelectedInDataView(GetRootScanner(FindScannerDataBINDER.OnlineScannerList[index])) || ApplicationManager.GetManager().IsSelectedInStatsView(GetRootScanner(FindScannerDataBINDER.OnlineScannerList[index])))
+                        {                               
+                            ShowMessageDialog(GlobalEnumerations.MessageDialogType.ConfigurationDialogOpen, FindScannerDataBINDER.OnlineScannerList[index]);
+                            return;                                
                         }
+                    }
 
-                        //If scanner row is visible
-                        if (FindScannerDataBINDER.OnlineScannerList[index].RowVisibility == System.Windows.Visibility.Visible)
+                    //If scanner row is visible
+                    if (FindScannerDataBINDER.OnlineScannerList[index].RowVisibility == System.Windows.Visibility.Visible)
+                    {
+                        //If scanner is selected when "Selected Scanners" option is selected.
+                        if ((FindScannerDataBINDER.OnlineScannerList[index].IsSelected && !FindScannerDataBINDER.HotSwap) || (FindScannerDataBINDER.OnlineScannerList[index].IsHotSwapped && FindScannerDataBINDER.HotSwap))
                         {
-                            //If scanner is selected when "Selected Scanners" option is selected.
-                            if ((FindScannerDataBINDER.OnlineScannerList[index].IsSelected && !FindScannerDataBINDER.HotSwap) || (FindScannerDataBINDER.OnlineScannerList[index].IsHotSwapped && FindScannerDataBINDER.HotSwap))
+                            //If scanner is compatible with plug-in file.
+                            if (IsScannerCompatibleWithPlugIn(FindScannerDataBINDER.OnlineScannerList[index].Scanner))
                             {
-                                //If scanner is compatible with plug-in file.
-                                if (IsScannerCompatibleWithPlugIn(FindScannerDataBINDER.OnlineScannerList[index].Scanner))
+                                FindScannerDataBINDER.OnlineScannerList[index].IsHotSwapped = false;
+                                FindScannerDataBINDER.OnlineScannerList[index].IsSelected = false;
+                                if (FindScannerDataBINDER.OnlineScannerList[index].IsBusy)
                                 {
-                                    FindScannerDataBINDER.OnlineScannerList[index].IsHotSwapped = false;
-                                    FindScannerDataBINDER.OnlineScannerList[index].IsSelected = false;
-                                    if (FindScannerDataBINDER.OnlineScannerList[index].IsBusy)
+                                    FindScannerDataBINDER.OnlineScannerList[index].ShowBusyHighlighter();
+                                }
+                                else
+                                {
+                                    // An idle scanner waiting for its configuration after a
+                                    // firmware update gets that configuration, once.
+                                    if (FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate)
                                     {
-                                        FindScannerDataBINDER.OnlineScannerList[index].ShowBusyHighlighter();
-                                    }
-                                    else
-                                    {
-                                        // An idle scanner waiting for its configuration after a
-                                        // firmware update gets that configuration, once.
-                                        if (FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate)
+                                        FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate = false;
+                                        if (LoadDOM(FindScannerDataBINDER.OnlineScannerList[index].FirmwareConfigurationUri))
                                         {
-                                            FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate = false;
-                                            if (LoadDOM(FindScannerDataBINDER.OnlineScannerList[index].FirmwareConfigurationUri))
-                                            {
-                                                ucFindScannerMultiButtonBar_LoadConfiguration(FindScannerDataBINDER.OnlineScannerList[index].SerialNumber, FindScannerDataBINDER.OnlineScannerList[index].Model);
-                                            }
-                                            else
-                                            {
-                                                FindScannerDataBINDER.OnlineScannerList[index].ActionMessage = "Upload error: ";
-                                                FindScannerDataBINDER.OnlineScannerList[index].ShowActionError = System.Windows.Visibility.Visible;
-                                                FindScannerDataBINDER.OnlineScannerList[index].RSMErrorMessage = GetErrorMessage("tbkPluginNotFoundError");
-                                                ErrorCount++;
-                                                RecordActivity("Upload error", FindScannerDataBINDER.OnlineScannerList[index].Scanner.Clone());
-
-                                                FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Error";
-                                                updated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
-                                            }
-                                            return;
+                                            ucFindScannerMultiButtonBar_LoadConfiguration(FindScannerDataBINDER.OnlineScannerList[index].SerialNumber, FindScannerDataBINDER.OnlineScannerList[index].Model);
                                         }
                                         else
                                         {
-                                            FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Busy";
-                                            updated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
+                                            FindScannerDataBINDER.OnlineScannerList[index].ActionMessage = "Upload error: ";
+                                            FindScannerDataBINDER.OnlineScannerList[index].ShowActionError = System.Windows.Visibility.Visible;
+                                            FindScannerDataBINDER.OnlineScannerList[index].RSMErrorMessage = GetErrorMessage("tbkPluginNotFoundError");
+                                            ErrorCount++;
+                                            RecordActivity("Upload error", FindScannerDataBINDER.OnlineScannerList[index].Scanner.Clone());
 
-                                            FindScannerDataBINDER.OnlineScannerList[index].ActionMessage = "Updating firmware: ";
-                                            FindScannerDataBINDER.OnlineScannerList[index].ActionCompletePercentage = 0;
-                                            FindScannerDataBINDER.OnlineScannerList[index].ShowActionProgress = System.Windows.Visibility.Visible;
-                                            FindScannerDataBINDER.OnlineScannerList[index].ShowActionInfoPanel = System.Windows.Visibility.Visible;
-                                            FindScannerDataBINDER.OnlineScannerList[index].ShowActionCancel = System.Windows.Visibility.Visible;
-                                            FindScannerDataBINDER.OnlineScannerList[index].ShowActionError = System.Windows.Visibility.Hidden;
-                                            FindScannerDataBINDER.OnlineScannerList[index].IsRebooting = false;
-                                            // A fresh UserState identifies this update; completion
-                                            // and cancel events are matched back to the row by
-                                            // this value, so it must be set before the timer
-                                            // starts the request.
-                                            FindScannerDataBINDER.OnlineScannerList[index].UserState = Guid.NewGuid();
-                                            // The firmware request is not sent here; the timer's
-                                            // timeout handler sends it using the UserState set
-                                            // just above.
-                                            FindScannerDataBINDER.OnlineScannerList[index].StartFirmwareUpdateAsyncTimer();
-                                            // The configuration URI is stored per row so a later
-                                            // pass can load it once the scanner has rebooted.
-                                            FindScannerDataBINDER.OnlineScannerList[index].FirmwareConfigurationUri = FirmwareBundle.ConfigurationFileUri;
+                                            FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Error";
+                                            updated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
                                         }
+                                        return;
+                                    }
+                                    else
+                                    {
+                                        FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Busy";
+                                        updated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
+
+                                        FindScannerDataBINDER.OnlineScannerList[index].ActionMessage = "Updating firmware: ";
+                                        FindScannerDataBINDER.OnlineScannerList[index].ActionCompletePercentage = 0;
+                                        FindScannerDataBINDER.OnlineScannerList[index].ShowActionProgress = System.Windows.Visibility.Visible;
+                                        FindScannerDataBINDER.OnlineScannerList[index].ShowActionInfoPanel = System.Windows.Visibility.Visible;
+                                        FindScannerDataBINDER.OnlineScannerList[index].ShowActionCancel = System.Windows.Visibility.Visible;
+                                        FindScannerDataBINDER.OnlineScannerList[index].ShowActionError = System.Windows.Visibility.Hidden;
+                                        FindScannerDataBINDER.OnlineScannerList[index].IsRebooting = false;
+                                        // A fresh UserState identifies this update; completion
+                                        // and cancel events are matched back to the row by
+                                        // this value, so it must be set before the timer
+                                        // starts the request.
+                                        FindScannerDataBINDER.OnlineScannerList[index].UserState = Guid.NewGuid();
+                                        // The firmware request is not sent here; the timer's
+                                        // timeout handler sends it using the UserState set
+                                        // just above.
+                                        FindScannerDataBINDER.OnlineScannerList[index].StartFirmwareUpdateAsyncTimer();
+                                        // The configuration URI is stored per row so a later
+                                        // pass can load it once the scanner has rebooted.
+                                        FindScannerDataBINDER.OnlineScannerList[index].FirmwareConfigurationUri = FirmwareBundle.ConfigurationFileUri;
                                     }
                                 }
                             }
                         }
                     }
-                    // One refresh after the loop covers every row whose cascaded status changed,
-                    // instead of refreshing per scanner.
-                    if (updated)
-                    {
-                        this.Dispatcher.Invoke(DispatcherPriority.Send, new OnRefreshRequest(refreshScannerList));
-                    }
+                }
+                // One refresh after the loop covers every row whose cascaded status changed,
+                // instead of refreshing per scanner.
+                if (updated)
+                {
+                    this.Dispatcher.Invoke(DispatcherPriority.Send, new OnRefreshRequest(refreshScannerList));
                 }
             }
         }
@@ -262,161 +260,159 @@ namespace NGDiscoveredScannerListContent
         {
             lock (dataObj)
             {
+                bool updated = false;
+                if (e.Status == RSMStatus.Success)
                 {
-                    bool updated = false;
-                    if (e.Status == RSMStatus.Success)
+                    for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
                     {
-                        for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
+                        if ((FindScannerDataBINDER.OnlineScannerList[index].UserState == e.UserState))
                         {
-                            if ((FindScannerDataBINDER.OnlineScannerList[index].UserState == e.UserState))
+                            FindScannerDataBINDER.OnlineScannerList[index].ActionCompletePercentage = 100;
+                            FindScannerDataBINDER.OnlineScannerList[index].ShowActionCancel = Visibility.Hidden;
+                            FindScannerDataBINDER.OnlineScannerList[index].IsRebooting = true;
+                            FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate = true;
+                            // Rebooting gives the row a new UserState, so later events tagged
+                            // with the old update token no longer match this row.
+                            FindScannerDataBINDER.OnlineScannerList[index].UserState = RebootScanner(FindScannerDataBINDER.OnlineScannerList[index].Scanner);
+                            FindScannerDataBINDER.OnlineScannerList[index].RSMErrorMessage = null;
+
+                            FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Rebooting";
+                            updated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
+                        }
+                    }
+                }
+                else if (e.Status == RSMStatus.NoFirmwareSent)
+                {
+                    for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
+                    {
+                        if ((FindScannerDataBINDER.OnlineScannerList[index].UserState == e.UserState))
+                        {
+                            // For DS9808 models "no firmware sent" is handled like success and
+                            // the scanner is rebooted anyway. Other models stay connected and
+                            // go straight to configuration or completion.
+                            if (FindScannerDataBINDER.OnlineScannerList[index].Model.ToUpper().StartsWith("DS9808"))
                             {
                                 FindScannerDataBINDER.OnlineScannerList[index].ActionCompletePercentage = 100;
                                 FindScannerDataBINDER.OnlineScannerList[index].ShowActionCancel = Visibility.Hidden;
                                 FindScannerDataBINDER.OnlineScannerList[index].IsRebooting = true;
                                 FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate = true;
-                                // Rebooting gives the row a new UserState, so later events tagged
-                                // with the old update token no longer match this row.
                                 FindScannerDataBINDER.OnlineScannerList[index].UserState = RebootScanner(FindScannerDataBINDER.OnlineScannerList[index].Scanner);
                                 FindScannerDataBINDER.OnlineScannerList[index].RSMErrorMessage = null;
 
                                 FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Rebooting";
                                 updated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
+
+                                //Update cascaded list in view
+                                FindScannerDataBINDER.OnlineCascadedScannerList = CascadedModel.CreateCascadedModel(FindScannerDataBINDER.OnlineScannerList, FindScannerDataBINDER.OnlineScaleList);
+                                this.Dispatcher.Invoke(DispatcherPriority.Send, (Action)(() => { ucOnlineList.treeView1.ItemsSource = FindScannerDataBINDER.OnlineCascadedScannerList; }));
                             }
-                        }
-                    }
-                    else if (e.Status == RSMStatus.NoFirmwareSent)
-                    {
-                        for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
-                        {
-                            if ((FindScannerDataBINDER.OnlineScannerList[index].UserState == e.UserState))
+                            else
                             {
-                                // For DS9808 models "no firmware sent" is handled like success and
-                                // the scanner is rebooted anyway. Other models stay connected and
-                                // go straight to configuration or completion.
-                                if (FindScannerDataBINDER.OnlineScannerList[index].Model.ToUpper().StartsWith("DS9808"))
+                                FindScannerDataBINDER.OnlineScannerList[index].ActionCompletePercentage = 100;
+                                FindScannerDataBINDER.OnlineScannerList[index].ShowActionCancel = Visibility.Hidden;
+                                FindScannerDataBINDER.OnlineScannerList[index].IsRebooting = false;
+                                FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate = true;
+
+                                FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Busy";
+                                updated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
+
+                                // A configuration is loaded only when the bundle has a
+                                // non-blank URI and its type is not Corrupted; otherwise the
+                                // update is reported as complete and the row returns to
+                                // Available.
+                                if (FirmwareBundle.ConfigurationFileUri.Trim() != "" && FirmwareBundle.ConfigurationType != GlobalEnumerations.ConfigurationTypes.Corrupted)
                                 {
-                                    FindScannerDataBINDER.OnlineScannerList[index].ActionCompletePercentage = 100;
-                                    FindScannerDataBINDER.OnlineScannerList[index].ShowActionCancel = Visibility.Hidden;
-                                    FindScannerDataBINDER.OnlineScannerList[index].IsRebooting = true;
-                                    FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate = true;
-                                    FindScannerDataBINDER.OnlineScannerList[index].UserState = RebootScanner(FindScannerDataBINDER.OnlineScannerList[index].Scanner);
-                                    FindScannerDataBINDER.OnlineScannerList[index].RSMErrorMessage = null;
-
-                                    FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Rebooting";
-                                    updated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
-
-                                    //Update cascaded list in view
-                                    FindScannerDataBINDER.OnlineCascadedScannerList = CascadedModel.CreateCascadedModel(FindScannerDataBINDER.OnlineScannerList, FindScannerDataBINDER.OnlineScaleList);
-                                    this.Dispatcher.Invoke(DispatcherPriority.Send, (Action)(() => { ucOnlineList.treeView1.ItemsSource = FindScannerDataBINDER.OnlineCascadedScannerList; }));
-                                }
-                                else
-                                {
-                                    FindScannerDataBINDER.OnlineScannerList[index].ActionCompletePercentage = 100;
-                                    FindScannerDataBINDER.OnlineScannerList[index].ShowActionCancel = Visibility.Hidden;
-                                    FindScannerDataBINDER.OnlineScannerList[index].IsRebooting = false;
-                                    FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate = true;
-
                                     FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Busy";
                                     updated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
-
-                                    // A configuration is loaded only when the bundle has a
-                                    // non-blank URI and its type is not Corrupted; otherwise the
-                                    // update is reported as complete and the row returns to
-                                    // Available.
-                                    if (FirmwareBundle.ConfigurationFileUri.Trim() != "" && FirmwareBundle.ConfigurationType != GlobalEnumerations.ConfigurationTypes.Corrupted)
+                                    
+                                    if (LoadDOM(FirmwareBundle.ConfigurationFileUri))
                                     {
-                                        FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Busy";
-                                        updated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
-                                        
-                                        if (LoadDOM(FirmwareBundle.ConfigurationFileUri))
-                                        {
-                                            // FileName is set before the configuration load so
-                                            // that load can use the bundle's configuration file.
-                                            FileName = FirmwareBundle.ConfigurationFileUri;
-                                            ucFindScannerMultiButtonBar_LoadConfiguration(FindScannerDataBINDER.OnlineScannerList[index].SerialNumber, FindScannerDataBINDER.OnlineScannerList[index].Model);
-                                        }
-                                        else
-                                        {
-                                            FindScannerDataBINDER.OnlineScannerList[index].ActionMessage = "Upload error: ";
-                                            FindScannerDataBINDER.OnlineScannerList[index].ShowActionError = Visibility.Visible;
-                                            FindScannerDataBINDER.OnlineScannerList[index].RSMErrorMessage = GetErrorMessage("tbkPluginNotFoundError");
-                                            FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate = false;
-                                            ErrorCount++;
-                                            RecordActivity("Upload error", FindScannerDataBINDER.OnlineScannerList[index].Scanner.Clone());
-                                            FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Error";
-                                            updated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
-                                        }
+                                        // FileName is set before the configuration load so
+                                        // that load can use the bundle's configuration file.
+                                        FileName = FirmwareBundle.ConfigurationFileUri;
+                                        ucFindScannerMultiButtonBar_LoadConfiguration(FindScannerDataBINDER.OnlineScannerList[index].SerialNumber, FindScannerDataBINDER.OnlineScannerList[index].Model);
                                     }
                                     else
                                     {
-                                        FindScannerDataBINDER.OnlineScannerList[index].ActionMessage = "Update complete";
-                                        FindScannerDataBINDER.OnlineScannerList[index].ShowActionCompleteIndicator = System.Windows.Visibility.Visible;
-
-                                        // The ProgramComplete state is sent both before and after
-                                        // the row refresh; the two calls are identical, with a 500
-                                        // delay argument each.
-                                        ApplicationManager.GetManager().SetRSMScannerStateAsync(FindScannerDataBINDER.OnlineScannerList[index].Scanner, GlobalEnumerations.RSMScannerStates.ProgramComplete, 500);
-                                        FindScannerDataBINDER.RefreshScanner(FindScannerDataBINDER.OnlineScannerList[index].Scanner);
-                                        ApplicationManager.GetManager().SetRSMScannerStateAsync(FindScannerDataBINDER.OnlineScannerList[index].Scanner, GlobalEnumerations.RSMScannerStates.ProgramComplete, 500);
-
-                                        RecordActivity("Upload complete", FindScannerDataBINDER.OnlineScannerList[index].Scanner.Clone());
-
+                                        FindScannerDataBINDER.OnlineScannerList[index].ActionMessage = "Upload error: ";
+                                        FindScannerDataBINDER.OnlineScannerList[index].ShowActionError = Visibility.Visible;
+                                        FindScannerDataBINDER.OnlineScannerList[index].RSMErrorMessage = GetErrorMessage("tbkPluginNotFoundError");
                                         FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate = false;
-                                        FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Available";
+                                        ErrorCount++;
+                                        RecordActivity("Upload error", FindScannerDataBINDER.OnlineScannerList[index].Scanner.Clone());
+                                        FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Error";
                                         updated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
                                     }
-                                    RecordActivity("Firmware resident", FindScannerDataBINDER.OnlineScannerList[index].Scanner.Clone());
                                 }
+                                else
+                                {
+                                    FindScannerDataBINDER.OnlineScannerList[index].ActionMessage = "Update complete";
+                                    FindScannerDataBINDER.OnlineScannerList[index].ShowActionCompleteIndicator = System.Windows.Visibility.Visible;
+
+                                    // The ProgramComplete state is sent both before and after
+                                    // the row refresh; the two calls are identical, with a 500
+                                    // delay argument each.
+                                    ApplicationManager.GetManager().SetRSMScannerStateAsync(FindScannerDataBINDER.OnlineScannerList[index].Scanner, GlobalEnumerations.RSMScannerStates.ProgramComplete, 500);
+                                    FindScannerDataBINDER.RefreshScanner(FindScannerDataBINDER.OnlineScannerList[index].Scanner);
+                                    ApplicationManager.GetManager().SetRSMScannerStateAsync(FindScannerDataBINDER.OnlineScannerList[index].Scanner, GlobalEnumerations.RSMScannerStates.ProgramComplete, 500);
+
+                                    RecordActivity("Upload complete", FindScannerDataBINDER.OnlineScannerList[index].Scanner.Clone());
+
+                                    FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate = false;
+                                    FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Available";
+                                    updated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
+                                }
+                                RecordActivity("Firmware resident", FindScannerDataBINDER.OnlineScannerList[index].Scanner.Clone());
                             }
                         }
                     }
-                    else if (e.Status == RSMStatus.Cancelled)
+                }
+                else if (e.Status == RSMStatus.Cancelled)
+                {
+                    for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
                     {
-                        for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
+                        if ((FindScannerDataBINDER.OnlineScannerList[index].UserState == e.UserState))
                         {
-                            if ((FindScannerDataBINDER.OnlineScannerList[index].UserState == e.UserState))
-                            {
-                                // After a cancel the scanner is set to Standby, but the row's
-                                // activity still becomes "Error", the same status a failed update
-                                // gets.
-                                ApplicationManager.GetManager().SetRSMScannerStateAsync(FindScannerDataBINDER.OnlineScannerList[index].Scanner, GlobalEnumerations.RSMScannerStates.Standby, 1000);
+                            // After a cancel the scanner is set to Standby, but the row's
+                            // activity still becomes "Error", the same status a failed update
+                            // gets.
+                            ApplicationManager.GetManager().SetRSMScannerStateAsync(FindScannerDataBINDER.OnlineScannerList[index].Scanner, GlobalEnumerations.RSMScannerStates.Standby, 1000);
 
-                                FindScannerDataBINDER.OnlineScannerList[index].ShowActionCancel = System.Windows.Visibility.Hidden;
-                                FindScannerDataBINDER.OnlineScannerList[index].ActionMessage = "Canceled: ";
-                                FindScannerDataBINDER.OnlineScannerList[index].ShowActionError = System.Windows.Visibility.Hidden;
-                                FindScannerDataBINDER.OnlineScannerList[index].RSMErrorMessage = null;
-                                FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate = false;
-                                RecordActivity("Update canceled", FindScannerDataBINDER.OnlineScannerList[index].Scanner.Clone());
+                            FindScannerDataBINDER.OnlineScannerList[index].ShowActionCancel = System.Windows.Visibility.Hidden;
+                            FindScannerDataBINDER.OnlineScannerList[index].ActionMessage = "Canceled: ";
+                            FindScannerDataBINDER.OnlineScannerList[index].ShowActionError = System.Windows.Visibility.Hidden;
+                            FindScannerDataBINDER.OnlineScannerList[index].RSMErrorMessage = null;
+                            FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate = false;
+                            RecordActivity("Update canceled", FindScannerDataBINDER.OnlineScannerList[index].Scanner.Clone());
 
-                                FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Error";
-                                updated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
-                            }
+                            FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Error";
+                            updated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
                         }
                     }
-                    else
+                }
+                else
+                {
+                    for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
                     {
-                        for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
+                        if ((FindScannerDataBINDER.OnlineScannerList[index].UserState == e.UserState))
                         {
-                            if ((FindScannerDataBINDER.OnlineScannerList[index].UserState == e.UserState))
-                            {
-                                ApplicationManager.GetManager().SetRSMScannerStateAsync(FindScannerDataBINDER.OnlineScannerList[index].Scanner, GlobalEnumerations.RSMScannerStates.Failed, 1000);
+                            ApplicationManager.GetManager().SetRSMScannerStateAsync(FindScannerDataBINDER.OnlineScannerList[index].Scanner, GlobalEnumerations.RSMScannerStates.Failed, 1000);
 
-                                FindScannerDataBINDER.OnlineScannerList[index].ShowActionCancel = System.Windows.Visibility.Hidden;
-                                FindScannerDataBINDER.OnlineScannerList[index].ActionMessage = "Update error: ";
-                                FindScannerDataBINDER.OnlineScannerList[index].ShowActionError = System.Windows.Visibility.Visible;
-                                FindScannerDataBINDER.OnlineScannerList[index].RSMErrorMessage = GetDetailedRSMError(e.Status);
-                                FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate = false;
-                                RecordActivity("Update error", FindScannerDataBINDER.OnlineScannerList[index].Scanner.Clone());
+                            FindScannerDataBINDER.OnlineScannerList[index].ShowActionCancel = System.Windows.Visibility.Hidden;
+                            FindScannerDataBINDER.OnlineScannerList[index].ActionMessage = "Update error: ";
+                            FindScannerDataBINDER.OnlineScannerList[index].ShowActionError = System.Windows.Visibility.Visible;
+                            FindScannerDataBINDER.OnlineScannerList[index].RSMErrorMessage = GetDetailedRSMError(e.Status);
+                            FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate = false;
+                            RecordActivity("Update error", FindScannerDataBINDER.OnlineScannerList[index].Scanner.Clone());
 
-                                FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Error";
-                                updated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
-                            }
+                            FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Error";
+                            updated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
                         }
                     }
-                    if (updated)
-                    {
-                        this.Dispatcher.Invoke(DispatcherPriority.Send, new OnRefreshRequest(refreshScannerList));
-                    }
+                }
+                if (updated)
+                {
+                    this.Dispatcher.Invoke(DispatcherPriority.Send, new OnRefreshRequest(refreshScannerList));
                 }
             }
             // The exit check runs after the lock is released, so ExitDSL is not called while
@@ -435,14 +431,12 @@ namespace NGDiscoveredScannerListContent
         {
             lock (dataObj)
             {
+                for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
                 {
-                    for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
+                    if(FindScannerDataBINDER.OnlineScannerList[index].Scanner.SerialNumber == e.Scanner.SerialNumber &&
+                        FindScannerDataBINDER.OnlineScannerList[index].Model == e.Scanner.Model)
                     {
-                        if(FindScannerDataBINDER.OnlineScannerList[index].Scanner.SerialNumber == e.Scanner.SerialNumber &&
-                            FindScannerDataBINDER.OnlineScannerList[index].Model == e.Scanner.Model)
-                        {
-                            FindScannerDataBINDER.OnlineScannerList[index].ActionCompletePercentage = e.ProgressPercentage;
-                        }
+                        FindScannerDataBINDER.OnlineScannerList[index].ActionCompletePercentage = e.ProgressPercentage;
                     }
                 }
             }
@@ -456,19 +450,17 @@ namespace NGDiscoveredScannerListContent
         {
             lock (dataObj_CancelFWUpdate)
             {
+                for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
                 {
-                    for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
+                    if (FindScannerDataBINDER.OnlineScannerList[index].SerialNumber.Equals(SerialNumber) && FindScannerDataBINDER.OnlineScannerList[index].Model == Model)
                     {
-                        if (FindScannerDataBINDER.OnlineScannerList[index].SerialNumber.Equals(SerialNumber) && FindScannerDataBINDER.OnlineScannerList[index].Model == Model)
-                        {
-                            FindScannerDataBINDER.OnlineScannerList[index].ShowActionCancel = System.Windows.Visibility.Hidden;
-                            FindScannerDataBINDER.OnlineScannerList[index].ActionMessage = "Cancelling:";
-                            ApplicationManager.GetManager().RSMControl.CancelAsync(FindScannerDataBINDER.OnlineScannerList[index].UserState);
-                        }
+                        FindScannerDataBINDER.OnlineScannerList[index].ShowActionCancel = System.Windows.Visibility.Hidden;
+                        FindScannerDataBINDER.OnlineScannerList[index].ActionMessage = "Cancelling:";
+                        ApplicationManager.GetManager().RSMControl.CancelAsync(FindScannerDataBINDER.OnlineScannerList[index].UserState);
                     }
-                    FindScannerDataBINDER.OnlineCascadedScannerList = CascadedModel.CreateCascadedModel(FindScannerDataBINDER.OnlineScannerList, FindScannerDataBINDER.OnlineScaleList);
-                    ucOnlineList.treeView1.ItemsSource = FindScannerDataBINDER.OnlineCascadedScannerList;
                 }
+                FindScannerDataBINDER.OnlineCascadedScannerList = CascadedModel.CreateCascadedModel(FindScannerDataBINDER.OnlineScannerList, FindScannerDataBINDER.OnlineScaleList);
+                ucOnlineList.treeView1.ItemsSource = FindScannerDataBINDER.OnlineCascadedScannerList;
             }
         }
 
@@ -629,52 +621,50 @@ namespace NGDiscoveredScannerListContent
             // Determine intended action
             lock (dataObj)
             {
+                // In hot-swap mode a reconnected scanner that is waiting for configuration
+                // gets it. When no such scanner is found, a new update pass runs, which picks
+                // up rows marked IsHotSwapped.
+                if (FindScannerDataBINDER.HotSwap)
                 {
-                    // In hot-swap mode a reconnected scanner that is waiting for configuration
-                    // gets it. When no such scanner is found, a new update pass runs, which picks
-                    // up rows marked IsHotSwapped.
-                    if (FindScannerDataBINDER.HotSwap)
+                    if (_ScannerAction == GlobalEnumerations.FindScannerMode.Update)
                     {
-                        if (_ScannerAction == GlobalEnumerations.FindScannerMode.Update)
-                        {
-                            bool UpdatedFirmware = false;
-                            foreach (RSMScanner Scanner in DiscoveredScanners)
-                            {
-                                for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
-                                {
-                                    if (Scanner.SerialNumber.Equals(FindScannerDataBINDER.OnlineScannerList[index].SerialNumber) &&
-                                        Scanner.Model.Equals(FindScannerDataBINDER.OnlineScannerList[index].Model) &&
-                                         FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate)
-                                    {
-                                        ucFindScannerMultiButtonBar_LoadConfiguration(FindScannerDataBINDER.OnlineScannerList[index].SerialNumber, FindScannerDataBINDER.OnlineScannerList[index].Model);
-                                        UpdatedFirmware = true;
-                                    }
-                                }
-                            }
-                            if (!UpdatedFirmware)
-                            {
-                                ucFindScannerMultiButtonBar_UpdateFirmware();
-                            }
-                        }
-                        else
-                        {
-                            ucFindScannerMultiButtonBar_LoadConfiguration();
-                        }
-                    }
-                    else
-                    {
-                        // Outside hot-swap mode, only scanners waiting for configuration after a
-                        // firmware update are acted on.
+                        bool UpdatedFirmware = false;
                         foreach (RSMScanner Scanner in DiscoveredScanners)
                         {
                             for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
                             {
                                 if (Scanner.SerialNumber.Equals(FindScannerDataBINDER.OnlineScannerList[index].SerialNumber) &&
-                                    Scanner.Model.Equals(FindScannerDataBINDER.OnlineScannerList[index].Model) && 
-                                    FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate)
+                                    Scanner.Model.Equals(FindScannerDataBINDER.OnlineScannerList[index].Model) &&
+                                     FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate)
                                 {
                                     ucFindScannerMultiButtonBar_LoadConfiguration(FindScannerDataBINDER.OnlineScannerList[index].SerialNumber, FindScannerDataBINDER.OnlineScannerList[index].Model);
+                                    UpdatedFirmware = true;
                                 }
+                            }
+                        }
+                        if (!UpdatedFirmware)
+                        {
+                            ucFindScannerMultiButtonBar_UpdateFirmware();
+                        }
+                    }
+                    else
+                    {
+                        ucFindScannerMultiButtonBar_LoadConfiguration();
+                    }
+                }
+                else
+                {
+                    // Outside hot-swap mode, only scanners waiting for configuration after a
+                    // firmware update are acted on.
+                    foreach (RSMScanner Scanner in DiscoveredScanners)
+                    {
+                        for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
+                        {
+                            if (Scanner.SerialNumber.Equals(FindScannerDataBINDER.OnlineScannerList[index].SerialNumber) &&
+                                Scanner.Model.Equals(FindScannerDataBINDER.OnlineScannerList[index].Model) && 
+                                FindScannerDataBINDER.OnlineScannerList[index].ConfigureAfterUpdate)
+                            {
+                                ucFindScannerMultiButtonBar_LoadConfiguration(FindScannerDataBINDER.OnlineScannerList[index].SerialNumber, FindScannerDataBINDER.OnlineScannerList[index].Model);
                             }
                         }
                     }
@@ -696,39 +686,37 @@ namespace NGDiscoveredScannerListContent
 
             lock (dataObj)
             {
+                foreach (RSMScanner Scanner in DiscoveredScanners)
                 {
-                    foreach (RSMScanner Scanner in DiscoveredScanners)
+                    for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
                     {
-                        for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
+                        if (Scanner.SerialNumber.Equals(FindScannerDataBINDER.OnlineScannerList[index].SerialNumber) &&
+                            Scanner.Model.Equals(FindScannerDataBINDER.OnlineScannerList[index].Model))
                         {
-                            if (Scanner.SerialNumber.Equals(FindScannerDataBINDER.OnlineScannerList[index].SerialNumber) &&
-                                Scanner.Model.Equals(FindScannerDataBINDER.OnlineScannerList[index].Model))
+                            if (FindScannerDataBINDER.OnlineScannerList[index].IsRebooting)
                             {
-                                if (FindScannerDataBINDER.OnlineScannerList[index].IsRebooting)
+                                if (FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity == "RebootingToDefaults")
                                 {
-                                    if (FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity == "RebootingToDefaults")
-                                    {
-                                        ExistingScannerUpdated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, "");
-                                    }
+                                    ExistingScannerUpdated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, "");
                                 }
-                                else
-                                {
-                                    FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Disconnected";
-                                    ExistingScannerUpdated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
-                                }
-                                break;
                             }
+                            else
+                            {
+                                FindScannerDataBINDER.OnlineScannerList[index].NewActivity = "Disconnected";
+                                ExistingScannerUpdated = UpdateCascadedScannerStatuses(FindScannerDataBINDER.OnlineScannerList[index], FindScannerDataBINDER.OnlineScannerList[index].CurrentActivity, FindScannerDataBINDER.OnlineScannerList[index].NewActivity);
+                            }
+                            break;
                         }
-                        if (ExistingScannerUpdated)
-                        {
-                            this.Dispatcher.Invoke(DispatcherPriority.Send, new OnRefreshRequest(refreshScannerList));
-                        }
-
-                        // The row is removed after its status update and refresh, so the cascaded
-                        // status can still find it.
-                        FindScannerDataBINDER.RemoveScanner(Scanner);
-                        RecordActivity("Disconnected", Scanner.Clone());
                     }
+                    if (ExistingScannerUpdated)
+                    {
+                        this.Dispatcher.Invoke(DispatcherPriority.Send, new OnRefreshRequest(refreshScannerList));
+                    }
+
+                    // The row is removed after its status update and refresh, so the cascaded
+                    // status can still find it.
+                    FindScannerDataBINDER.RemoveScanner(Scanner);
+                    RecordActivity("Disconnected", Scanner.Clone());
                 }
             }
             // A short wait after removal, then the filters are reapplied on the UI thread, outside
