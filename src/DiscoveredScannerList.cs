@@ -423,7 +423,7 @@ namespace NGDiscoveredScannerListContent
         private void SelectFirmware(RSMScanner scanner, ScannerPlugIn plugin, bool multiple)
         {
             // The selection count is saved before the dialog opens. The dialog can shrink the
-            // selection, and the comparison at 390 needs the old count.
+            // selection, and the comparison below needs the old count.
             int numOfScannersSelected = this.ucOnlineList.SelectedItems.Count;
             if (SupportsFirmwareDownload(plugin) == true)
             {
