@@ -680,13 +680,13 @@ namespace NGDiscoveredScannerListContent
         /// </summary>
         public void ScannerLost(Object sender, RSMScannerDiscoveryArgs e)
         {
-            RSMScanner[] DiscoveredScanners = e.Scanners;
+            RSMScanner[] LostScanners = e.Scanners;
 
             bool ExistingScannerUpdated = false;
 
             lock (dataObj)
             {
-                foreach (RSMScanner Scanner in DiscoveredScanners)
+                foreach (RSMScanner Scanner in LostScanners)
                 {
                     for (int index = 0; index < FindScannerDataBINDER.OnlineScannerList.Count; index++)
                     {
