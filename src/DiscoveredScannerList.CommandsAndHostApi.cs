@@ -225,6 +225,7 @@ namespace NGDiscoveredScannerListContent
                     ApplicationManager.GetManager().SetRSMScannerStateAsync(scanner.Scanner, GlobalEnumerations.RSMScannerStates.FLASH, 200);
                 }
             }
+
             // The tree model is rebuilt from the flat list and rebound so that the tree view shows
             // the current rows.
             FindScannerDataBINDER.OnlineCascadedScannerList = CascadedModel.CreateCascadedModel(FindScannerDataBINDER.OnlineScannerList, FindScannerDataBINDER.OnlineScaleList);
